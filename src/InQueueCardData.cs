@@ -1,0 +1,7 @@
+using UnityEngine;
+[CreateAssetMenu]
+
+public class InQueueCardData : CardTextData
+{
+    public short inQueueYears;
+}

@@ -17,8 +17,8 @@ namespace UnityEngine
     {
         private static uint[] _crcTable;
 
-        private readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
-        private string _stateName;
+        [System.NonSerialized] private readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
+        [System.NonSerialized] private string _stateName;
 
         public float speed { get; set; } = 1f;
 

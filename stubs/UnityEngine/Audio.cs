@@ -18,9 +18,9 @@ namespace UnityEngine
         [SerializeField] private bool _loop;
         [SerializeField] private AudioMixerGroup _outputAudioMixerGroup;
 
-        private bool _playing;
-        private double _endTime;
-        private double _oneShotEndTime;
+        [System.NonSerialized] private bool _playing;
+        [System.NonSerialized] private double _endTime;
+        [System.NonSerialized] private double _oneShotEndTime;
 
         public AudioClip clip { get => _clip; set => _clip = value; }
         public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
@@ -80,8 +80,8 @@ namespace UnityEngine
 
     public static class AudioSettings
     {
-        // The audio clock runs with the frame loop's game time.
-        public static double dspTime => Time.time;
+        // The audio clock runs with the frame loop, unaffected by timeScale.
+        public static double dspTime => Time.unscaledTime;
     }
 }
 

@@ -108,7 +108,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(FieldFlags))
                 {
-                    if (f.IsInitOnly && t.Assembly != EngineAssembly) continue;
+                    if (f.IsNotSerialized || f.IsInitOnly && t.Assembly != EngineAssembly) continue;
                     if (!allFields && t.Assembly != EngineAssembly && (!IsSerialized(f) || !Serializable(f.FieldType))) continue;
                     if (f.IsInitOnly && f.FieldType.IsValueType) continue;
                     f.SetValue(to, CopyValue(f.GetValue(from), map));
@@ -216,8 +216,7 @@ namespace UnityEngine
             if (type.IsAbstract) type = type.Assembly.GetTypes().FirstOrDefault(t => type.IsAssignableFrom(t) && !t.IsAbstract) ?? typeof(Transform);
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                bool rect = owner.transform is RectTransform;
-                GameObject go = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+                GameObject go = new GameObject(name, typeof(RectTransform));
                 go.transform.SetParent(owner.transform, false);
                 if (type == typeof(GameObject)) return go;
                 Component c = typeof(Transform).IsAssignableFrom(type) ? go.transform : go.AddComponent(type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour) ? typeof(Transform) : type);

@@ -20,7 +20,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> keptRoots = new List<GameObject>();
         internal static SceneData activeScene = new SceneData(-1, "");
         internal static int loading;
-        internal static bool inFrame;
 
         /// <summary>Host setting: frames wait for the wall clock (60 a second) so game time and real time agree.</summary>
         public static bool PaceToWallClock { get; set; } = true;
@@ -37,8 +36,9 @@ namespace UnityEngine
                 if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
                 _nextFrameAt = Math.Max(_nextFrameAt, _clock.Elapsed.TotalSeconds - 0.1) + 1.0 / 60.0;
             }
-            inFrame = true;
             Time.Advance();
+            FrameContext.Install();
+            FrameContext.RunPosted();
             foreach (Component c in LiveComponents().Where(c => !c.started && IsRunning(c)).ToList())
             {
                 if (!IsRunning(c) || c.started) continue;
@@ -62,7 +62,6 @@ namespace UnityEngine
                 _destroyQueue.Remove((target, time));
                 DestroyNow(target);
             }
-            inFrame = false;
             SceneManager.LoadPending();
         }
 
@@ -86,7 +85,7 @@ namespace UnityEngine
         /// <summary>Host call for tests: forgets every object, scene, callback and the clock.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in AllSceneObjects().ToList()) go.destroyed = true;
+            foreach (GameObject root in activeScene.roots.Concat(keptRoots).ToList()) DestroyNow(root);
             keptRoots.Clear();
             activeScene = new SceneData(-1, "");
             _destroyQueue.Clear();
@@ -96,6 +95,7 @@ namespace UnityEngine
             FrameEnded = null;
             Application.ResetCallbacks();
             _nextFrameAt = _clock.Elapsed.TotalSeconds;
+            FrameContext.Install();
         }
 
         private static bool IsRunning(Component c) => !c.destroyed && c.gameObject.activeInHierarchy && (c is not Behaviour b || b.enabled);
@@ -306,6 +306,46 @@ namespace UnityEngine
 
             public Scene AsScene() => new Scene(buildIndex, name);
         }
+    }
+
+    /// <summary>As in Unity, an async method's continuations run on the frame loop's thread, at the start of a frame.</summary>
+    internal sealed class FrameContext : SynchronizationContext
+    {
+        private static readonly FrameContext Current = new FrameContext();
+        private readonly Queue<(SendOrPostCallback, object)> _posted = new Queue<(SendOrPostCallback, object)>();
+
+        internal static void Install()
+        {
+            if (SynchronizationContext.Current != Current) SetSynchronizationContext(Current);
+        }
+
+        internal static void RunPosted()
+        {
+            List<(SendOrPostCallback callback, object state)> due;
+            lock (Current._posted)
+            {
+                due = Current._posted.ToList();
+                Current._posted.Clear();
+            }
+            foreach ((SendOrPostCallback callback, object state) in due)
+            {
+                try
+                {
+                    callback(state);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            lock (_posted) _posted.Enqueue((d, state));
+        }
+
+        public override void Send(SendOrPostCallback d, object state) => d(state);
     }
 
     public static class Time

@@ -83,7 +83,11 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current
         {
-            get => _systems.Count > 0 ? _systems[0] : null;
+            get
+            {
+                _systems.RemoveAll(system => system == null);
+                return _systems.Count > 0 ? _systems[0] : null;
+            }
             set
             {
                 _systems.Remove(value);

@@ -114,8 +114,8 @@ namespace UnityEngine
                 physicsShape.AddRange(physicsShapes[shapeIdx]);
                 return physicsShape.Count;
             }
-            float left = -pivot.x / pixelsPerUnit;
-            float bottom = -pivot.y / pixelsPerUnit;
+            float left = (0f - pivot.x) / pixelsPerUnit;
+            float bottom = (0f - pivot.y) / pixelsPerUnit;
             float right = (rect.width - pivot.x) / pixelsPerUnit;
             float top = (rect.height - pivot.y) / pixelsPerUnit;
             physicsShape.Add(new Vector2(left, bottom));

@@ -13,7 +13,7 @@ namespace Example
     /// <summary>A map scene as Unity would deserialize it: every manager, the card table, the menu and a small world map.</summary>
     public static class MapScene
     {
-        public const int MenuLabels = 9;
+        public const int MenuLabels = 24;
 
         public static void Build()
         {
@@ -219,7 +219,7 @@ namespace Example
             Anchor(panel, 1f, 1.5f);
             Set(ui, "_menu", panel);
             Set(ui, "_menuButton", (RectTransform)Btn("MenuButton", canvas, -820, 460, 80, 80, ui.StartMenuAnimation).transform);
-            Set(menu, "_textMeshProsHaveText", Texts("MenuText", panel, MenuLabels, -200, 400, -60));
+            Set(menu, "_textMeshProsHaveText", Texts("MenuText", panel, MenuLabels, -200, 460, -38));
             RTLTextMeshPro[] numbers = Texts("MenuNumber", panel, 15, 200, 400, -50);
             Set(menu, "_textMeshProsNumbers", numbers);
             Set(menu, "_textMeshPros", Texts("MenuText", panel, 0, 0, 0, 0).Concat((RTLTextMeshPro[])Get(menu, "_textMeshProsHaveText")).ToArray());

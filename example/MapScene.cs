@@ -151,7 +151,7 @@ namespace Example
             Set(cards, "_warFlagAnimator", Anim(Img("WarFlag", canvas, 820, 300, 80, 120, false).gameObject));
             Set(cards, "_avalonLight", Img("AvalonLight", canvas, 0, 0, 1920, 1080, false));
             Set(cards, "_taxesTextGameObject", Anim(Text("TaxesText", canvas, 700, 380, 300, 50).gameObject));
-            Image mapButton = Btn("MapButton", canvas, 820, -300, 140, 140, () => OpenMap(true), cards.MapVisited, () => tutorial.NextState(1), () => tutorial.NextState(23)).GetComponent<Image>();
+            Image mapButton = Btn("MapButton", canvas, 820, -300, 140, 140, () => OpenMap(true), cards.MapVisited, () => tutorial.NextState(30), () => tutorial.NextState(23), () => tutorial.NextState(1)).GetComponent<Image>();
             Set(cards, "_mapButton", Anim(mapButton.gameObject));
 
             Transform tooltipPanel = Img("TooltipPanel", canvas, 0, -380, 500, 120, false).transform;
@@ -350,17 +350,26 @@ namespace Example
             Anim(text.gameObject);
             Set(tutorial, "_toturialText", text);
             Set(tutorial, "_material", new Material(Shader.Find("UI/Focus")) { name = "Focus" });
-            Set(tutorial, "_OkButton", Btn("OkButton", board, 500, -80, 120, 60, () => tutorial.NextState(31), () => tutorial.NextState(28), () => tutorial.NextState(27), () => tutorial.NextState(20), () => tutorial.NextState(12), () => tutorial.NextState(8), () => tutorial.NextState(5), () => tutorial.NextState(4)).gameObject);
-            Set(tutorial, "_tutorialOverlay", Img("TutorialOverlay", canvas, 0, 0, 1920, 1080, false).gameObject);
+            GameObject ok = Btn("OkButton", board, 500, -80, 120, 60, () => tutorial.NextState(31), () => tutorial.NextState(28), () => tutorial.NextState(27), () => tutorial.NextState(20), () => tutorial.NextState(12), () => tutorial.NextState(10), () => tutorial.NextState(9), () => tutorial.NextState(8), () => tutorial.NextState(5), () => tutorial.NextState(4)).gameObject;
+            ok.SetActive(false);
+            Set(tutorial, "_OkButton", ok);
+            Image overlay = Img("TutorialOverlay", world, 0, 0, 1920, 1080);
+            overlay.raycastTarget = false;
+            overlay.material = (Material)Get(tutorial, "_material");
+            Set(tutorial, "_tutorialOverlay", overlay.gameObject);
             Set(tutorial, "_mapLock", Img("MapLock", canvas.Find("MapButton"), 0, 0, 60, 60).gameObject);
             Button mapButton = canvas.Find("MapButton").GetComponent<Button>();
             mapButton.interactable = false;
             Set(tutorial, "_mapButton", mapButton);
+            ((Button)Get(tutorial, "_cardButton")).interactable = false;
+            ((Button)Get(tutorial, "_confirmButton")).interactable = false;
             GameObject hand = Img("PointerHand", canvas, 0, 0, 100, 100).gameObject;
             Anim(hand);
             PointerHand pointer = hand.AddComponent<PointerHand>();
             Set(pointer, "_mapViewport", (RectTransform)world.Find("MapViewport"));
             Set(pointer, "rippleMat", new Material(Shader.Find("UI/Ripple")) { name = "Ripple" });
+            RectTransform Target(string name) => (RectTransform)world.GetComponentsInChildren<StateButton>(true).First(s => s.name == name).transform;
+            Set(tutorial, "_targetRectTransforms", new[] { (RectTransform)mapButton.transform, Target("Camelot"), Target("Wessex"), Target("Cornwall"), (RectTransform)((Button)Get(tutorial, "_cardButton")).transform, Target("Elmet"), Target("Gododdin"), null, null });
         }
 
         private static void Weather(RectTransform canvas, WeatherManager weather)
@@ -391,7 +400,7 @@ namespace Example
 
         private static void OpenMap(bool open)
         {
-            GameObject panel = Object.FindObjectsByType<WorldMap>(FindObjectsInactive.Include)[0].transform.parent.parent.gameObject;
+            GameObject panel = Object.FindObjectsByType<WorldMap>(FindObjectsInactive.Include)[0].transform.parent.gameObject;
             panel.SetActive(open);
             CardController.instance.MapStatus(open);
             CardManager.instance.MapStatus(open);
@@ -476,7 +485,7 @@ namespace Example
             Set(wars, "_arrow", Img("AttackArrow", mapObject.transform, 0, 0, 40, 200, false));
             Set(wars, "_warProgressImage", new List<Image> { Filled("WarProgress", camelot.transform, 0, 60, 80, 10, 0f) });
             Set(wars, "_preMadeSoldierStates", new List<StateButton> { camelot, ourA, ourC, a1, a2, a3, b1, b2, b3 });
-            Set(wars, "_preMadeSoldierNum", new List<byte> { 6, 2, 3, 4, 3, 2, 3, 2, 4 });
+            Set(wars, "_preMadeSoldierNum", new List<byte> { 4, 2, 3, 4, 3, 2, 3, 2, 4 });
             Set(wars, "_warImageColors", Enumerable.Range(0, 7).Select(i => new Color(0.2f * i % 1f, 0.5f, 0.5f, 1f)).ToArray());
             Set(wars, "_arrowColors", new[] { Color.green, Color.red });
             Set(wars, "_battleCrySFX", new AudioClipPool[0]);

@@ -391,7 +391,7 @@ namespace Example
 
         private static void OpenMap(bool open)
         {
-            GameObject panel = Object.FindObjectsByType<WorldMap>(FindObjectsInactive.Include)[0].transform.parent.parent.gameObject;
+            GameObject panel = Object.FindObjectsByType<WorldMap>(FindObjectsInactive.Include)[0].transform.parent.gameObject;
             panel.SetActive(open);
             CardController.instance.MapStatus(open);
             CardManager.instance.MapStatus(open);
@@ -404,10 +404,9 @@ namespace Example
         {
             GameObject panel = Img("MapPanel", canvas, 0, 0, 1920, 1080).gameObject;
             RectTransform viewport = (RectTransform)Ui("MapViewport", panel.transform, 0, 0, 1920, 1080).transform;
-            viewport.gameObject.AddComponent<Mask>();
-            GameObject mapObject = Img("Map", viewport, 0, 0, 2400, 1600).gameObject;
+            GameObject mapObject = Img("Map", panel.transform, 0, 0, 2400, 1600).gameObject;
             WorldMap worldMap = mapObject.AddComponent<WorldMap>();
-            RectTransform warRoom = (RectTransform)Img("WarRoom", mapObject.transform, 0, 0, 3200, 2000, false).transform;
+            RectTransform warRoom = (RectTransform)Img("WarRoom", mapObject.transform, 0, 0, 6000, 4500, false).transform;
             Set(worldMap, "_warRoom", warRoom);
             Set(worldMap, "_centerChild", (RectTransform)Ui("CenterChild", mapObject.transform, 0, 0, 10, 10).transform);
             Set(worldMap, "_viewport", viewport);
@@ -418,16 +417,16 @@ namespace Example
             ours.SetSiblingIndex(2);
             Transform outlines = Ui("Outlines", mapObject.transform, 0, 0, 2400, 1600).transform;
 
-            StateButton camelot = State("Camelot", ours, -200, -100, tutorial);
-            StateButton ourA = State("Cornwall", ours, -500, -300, tutorial);
-            StateButton ourB = State("Somerset", ours, -200, -400, tutorial);
-            StateButton ourC = State("Wessex", ours, 100, -300, tutorial);
-            StateButton a1 = State("Rheged", enemyA, -300, 250, tutorial);
-            StateButton a2 = State("Gododdin", enemyA, 0, 400, tutorial);
-            StateButton a3 = State("Elmet", enemyA, 200, 150, tutorial);
-            StateButton b1 = State("Kent", enemyB, 450, -200, tutorial);
-            StateButton b2 = State("Sussex", enemyB, 700, -350, tutorial);
-            StateButton b3 = State("Essex", enemyB, 650, 50, tutorial);
+            StateButton camelot = State("Camelot", ours, -100, -50, tutorial);
+            StateButton ourA = State("Cornwall", ours, -250, -150, tutorial);
+            StateButton ourB = State("Somerset", ours, -100, -200, tutorial);
+            StateButton ourC = State("Wessex", ours, 50, -150, tutorial);
+            StateButton a1 = State("Rheged", enemyA, -150, 125, tutorial);
+            StateButton a2 = State("Gododdin", enemyA, 0, 200, tutorial);
+            StateButton a3 = State("Elmet", enemyA, 100, 75, tutorial);
+            StateButton b1 = State("Kent", enemyB, 225, -100, tutorial);
+            StateButton b2 = State("Sussex", enemyB, 350, -175, tutorial);
+            StateButton b3 = State("Essex", enemyB, 325, 25, tutorial);
             Neighbours(camelot, ourA, ourB, ourC, a1, a3);
             Neighbours(ourA, ourB, a1);
             Neighbours(ourB, ourC);
@@ -447,14 +446,16 @@ namespace Example
                 outline.fillMaterialSource = new Material(Shader.Find("Custom/PuzzleFill")) { name = "Fill" };
                 outline.overlayCutoutMaterialSource = new Material(Shader.Find("Custom/PuzzleOverlayCutout")) { name = "Overlay" };
                 Set(outline, "_referenceParent", (RectTransform)outlines);
+                Set(outline, "_fillReferenceParent", (RectTransform)outlines);
             }
 
             Transform soldierBox = Ui("SoldierBox", mapObject.transform, 0, 0, 2400, 1600).transform;
-            Transform ourLines = Ui("OurLineHelpers", mapObject.transform, 0, 0, 2400, 1600).transform;
-            Transform enemyLines = Ui("EnemyLineHelpers", mapObject.transform, 0, 0, 2400, 1600).transform;
+            Transform ourLines = Ui("OurLineHelpers", mapObject.transform, 0, 0, 2400, 1600, false).transform;
+            Transform enemyLines = Ui("EnemyLineHelpers", mapObject.transform, 0, 0, 2400, 1600, false).transform;
+            Transform warPlans = Ui("WarPlans", mapObject.transform, 0, 0, 2400, 1600, false).transform;
             Image lineHelper = LineHelperPrefab();
-            EnemyWarCommander north = Commander(enemyA, new Color(0.8f, 0.3f, 0.3f, 1f), new[] { a1, a3 }, a2, lineHelper, enemyLines);
-            EnemyWarCommander saxons = Commander(enemyB, new Color(0.3f, 0.4f, 0.8f, 1f), new[] { b1 }, b3, lineHelper, enemyLines);
+            EnemyWarCommander north = Commander(enemyA, new Color(0.8f, 0.3f, 0.3f, 1f), new[] { a1, a3 }, 2, new[] { a3 }, lineHelper, warPlans);
+            EnemyWarCommander saxons = Commander(enemyB, new Color(0.3f, 0.4f, 0.8f, 1f), new[] { b1 }, 1, new[] { b3 }, lineHelper, warPlans);
 
             Set(wars, "_soldierPrefab", SoldierPrefab());
             Set(wars, "_map", mapObject.transform);
@@ -464,7 +465,7 @@ namespace Example
             Set(wars, "_warCommandersList", new List<EnemyWarCommander> { north, saxons });
             Set(wars, "_numberOfOurStates", (short)4);
             Set(wars, "_totalNumberOFStates", (short)10);
-            Set(wars, "_militaryBase", new List<StateButton> { camelot, a2, b3 });
+            Set(wars, "_militaryBase", new List<StateButton> { camelot, a3, b3 });
             Set(wars, "_camelot", camelot);
             Set(wars, "_specialStates", new[] { camelot });
             Set(wars, "_soldierBox", soldierBox);
@@ -485,18 +486,21 @@ namespace Example
             RectTransform leftPanel = (RectTransform)Ui("MapLeftPanel", panel.transform, -700, 0, 400, 1000).transform;
             RectTransform tool = (RectTransform)Img("MapTool", leftPanel, 0, -300, 300, 300).transform;
             Set(wars, "_mapTool", tool);
+            Set(mapObject.GetComponent<WorldMap>(), "_tool", tool);
+            Set(mapObject.GetComponent<WorldMap>(), "_bigMap", mapObject);
             Transform plusPanel = Ui("PlusConfirmPanel", leftPanel, 0, 300, 300, 120).transform;
-            Button plus = Btn("PlusButton", plusPanel, -80, 0, 100, 100, wars.ShowTempNewSoldier);
-            Button confirm = Btn("ConfirmButton", plusPanel, 80, 0, 100, 100, wars.ConfirmSoldier);
+            Button confirm = Btn("ConfirmButton", plusPanel, 0, 0, 100, 100, wars.ConfirmSoldier);
+            Button plus = Btn("PlusButton", plusPanel, 0, 0, 100, 100, wars.ShowTempNewSoldier, () => confirm.gameObject.SetActive(true));
+            plus.onClick.AddListener(() => plus.gameObject.SetActive(false));
             Set(wars, "_mapToolPlus", plus.gameObject);
             Set(wars, "_mapToolConfirm", confirm.gameObject);
             GameObject tapeHolder = Ui("TapeHolder", tool, 0, 0, 300, 300);
             Set(wars, "_mapToolTape", tapeHolder);
             GameObject tape = Ui("Tape", tapeHolder.transform, 0, 0, 300, 300);
-            for (int i = 0; i < 21; i++) Text("TapeNumber" + i, tape.transform, 0, 120, 60, 40, i.ToString());
+            for (int i = 0; i < 21; i++) Text("TapeNumber" + i, tape.transform, 120 * Mathf.Sin(i * 20 * Mathf.Deg2Rad), 120 * Mathf.Cos(i * 20 * Mathf.Deg2Rad), 60, 40, i.ToString());
             TapeController tapeController = tape.AddComponent<TapeController>();
             tapeController.enabled = false;
-            Set(tapeController, "_mapToolConfrimButton", Btn("TapeConfirm", tool, 0, -130, 120, 60, wars.ConfirmSoldier));
+            Set(tapeController, "_mapToolConfrimButton", confirm);
             Button cross = Btn("CrossButton", tool, 130, 130, 60, 60, () => wars.ResetTool(true), () => tutorial.NextState(13));
             Set(tutorial, "_confirmButton", confirm);
             Set(tutorial, "_plusButton", plus);
@@ -528,10 +532,11 @@ namespace Example
 
         private static StateButton State(string name, Transform country, float x, float y, TutorialManager tutorial)
         {
-            Image image = Img(name, country, x, y, 260, 200);
+            Image image = Img(name, country, x, y, 180, 140);
             Text(name + "Timer", image.transform, 0, 0, 80, 40, "", false);
             StateButton state = image.gameObject.AddComponent<StateButton>();
             state.neighborStates = new List<StateButton>();
+            state.stateImage = image;
             image.gameObject.AddComponent<Button>().onClick.AddListener(() => tutorial.StateSelected(state));
             Set(image.gameObject.AddComponent<StateInnerOutline>(), "_outlineMaterialSource", new Material(Shader.Find("UI/InnerOutline")) { name = "InnerOutline" });
             return state;
@@ -546,14 +551,17 @@ namespace Example
             }
         }
 
-        private static EnemyWarCommander Commander(Transform country, Color color, StateButton[] borderWithUs, StateButton militaryBase, Image lineHelper, Transform lines)
+        private static EnemyWarCommander Commander(Transform country, Color color, StateButton[] borderWithUs, int other, StateButton[] borderWithOther, Image lineHelper, Transform lines)
         {
             EnemyWarCommander commander = country.gameObject.AddComponent<EnemyWarCommander>();
             Set(commander, "_statesInBorderWith0", borderWithUs.ToList());
+            Set(commander, "_statesInBorderWith" + other, borderWithOther.ToList());
+            foreach (StateButton state in borderWithUs.Concat(borderWithOther)) state.isBorderState = true;
+            Set(commander, "_inWarWith", new[] { true, false, false, false, false, false, false });
             Set(commander, "_color", color);
             Set(commander, "_numberOfOurStates", (short)country.childCount);
-            Set(commander, "_militaryBase", new List<StateButton> { militaryBase });
-            Set(commander, "_layer152", militaryBase);
+            Set(commander, "_militaryBase", new List<StateButton>());
+            Set(commander, "_layer152", borderWithUs[0]);
             Set(commander, "_prefabLineHelper", lineHelper);
             Set(commander, "_lineHelperBox", lines);
             foreach (Image state in country.GetComponentsInChildren<Image>(true).Where(i => i.GetComponent<StateButton>() != null)) state.color = color;
@@ -562,11 +570,11 @@ namespace Example
 
         private static GameObject SoldierPrefab()
         {
-            GameObject soldier = Ui("Soldier", null, 0, 0, 60, 80);
-            Img("Base", soldier.transform, 0, -30, 60, 20);
-            Img("SoldierImage", soldier.transform, 0, 0, 60, 80);
-            Ui("Count", soldier.transform, 0, 50, 60, 30).AddComponent<TextMeshProUGUI>();
-            Img("Zzz", soldier.transform, 30, 40, 30, 30);
+            GameObject soldier = Ui("Soldier", null, 0, 0, 100, 120);
+            Img("Base", soldier.transform, 0, -50, 100, 30);
+            Img("SoldierImage", soldier.transform, 0, 0, 100, 120);
+            Ui("Count", soldier.transform, 0, 70, 80, 40).AddComponent<TextMeshProUGUI>();
+            Img("Zzz", soldier.transform, 50, 60, 40, 40);
             return Engine.MakePrefab(soldier);
         }
 

@@ -923,15 +923,15 @@ public class EnemyWarCommander : MonoBehaviour{
 
         _numberOfOurStates--;
 
-        // When a state is lost, its neighbours become border states for the same enemy, and the
-        // lost state leaves that border list.
+        // When a state is lost, its neighbours that are still ours become border states for the
+        // same enemy, and the lost state leaves that border list.
         for (int i = 0; i < _inBorders.Count; i++)
         {
             if (_inBorders[i].Contains(lostState))
             {
                 foreach (StateButton item in lostState.neighborStates)
                 {
-                    if (!_inBorders[i].Contains(item))
+                    if (item.transform.parent == transform && !_inBorders[i].Contains(item))
                     {
                         _inBorders[i].Add(item);
                         item.isBorderState = true;

@@ -621,7 +621,8 @@ public class WarsManager : MonoBehaviour
         // The sprite is read before the removal because removing every soldier returns the pack to
         // the pool.
         Sprite transferinfSoldierSprite = GetSoldierPack(_attackerStateButton).image.sprite;
-        RemoveSoldierFromState(_attackerStateButton, dispatchSoldiers);
+        // Removed after the march starts, so the march pack still reads the sender's second moves.
+        StateButton senderState = _attackerStateButton;
         _numberAttackerSoldiers = dispatchSoldiers;
         if (_targetStateButton.transform.parent == _countries[0])
         {
@@ -686,6 +687,7 @@ public class WarsManager : MonoBehaviour
             }
             StartCoroutine(WarAnimation(_stateSoldierDictionary.ContainsKey(_attackerStateButton), dispatchSoldiers, transferinfSoldierSprite));
         }
+        RemoveSoldierFromState(senderState, dispatchSoldiers);
     }
     /// <summary>
     /// Returns the index of a free transfer pack placed on originState. A new pack is created when
@@ -1064,11 +1066,7 @@ public class WarsManager : MonoBehaviour
             _warProgressImage[indexOfattackerWarProgressImage].transform.position += warAnimationMovement * (animationTime - animationTimePassed);
             if (stateOutline != null) stateOutline.SetConquestWipe(1f, wipeDirection, conqOutlineColor, wipeFillColor, attackerOutlineCtrl);
             _transferingSoldierPack[availabeSoldierPackIndex].image.transform.parent.gameObject.SetActive(false);
-            // Same effect as ConqueredState, done inline without the special-state event.
-            _tempTargetStateButton.transform.parent = _fightingState.transform.parent;
-            _tempTargetStateButton.stateImage.color = Color.white;
-            if (MapEventsHandler.instance != null) MapEventsHandler.instance.OnStateConquered(_tempTargetStateButton);
-            UpdateFarthestStates(_tempTargetStateButton);
+            ConqueredState(_tempTargetStateButton);
             AddSoldierToState(_tempTargetStateButton, tempNumberAttackerSoldiers);
             if (stateOutline != null) stateOutline.ClearConquestWipe();
             if (trigger != null)
@@ -1870,12 +1868,13 @@ public class WarsManager : MonoBehaviour
         }
     }
     /// <summary>
-    /// Makes the state ours. A state in _specialStates fires event 200 plus its index, so the first
-    /// special state fires 200.
+    /// Makes the state ours and one of our border states. A state in _specialStates fires event 200
+    /// plus its index, so the first special state fires 200.
     /// </summary>
     void              ConqueredState(StateButton conqState)
     {
         conqState.transform.parent = _countries[0].transform;
+        if (!_borderStates.Contains(conqState)) _borderStates.Add(conqState);
         conqState.stateImage.color = Color.white;
         if (MapEventsHandler.instance != null) MapEventsHandler.instance.OnStateConquered(conqState);
         if (Array.IndexOf(_specialStates, conqState) != -1)

@@ -635,15 +635,15 @@ public class TutorialManager : MonoBehaviour
                 break;
 
             case 18:
-                // From 18 the cancel goes back to 16 and not to 13, so only the second move is
-                // redone. Because _nextTutorialState is set before the call, NextState(16) passes
+                // From 18 and 19 the cancel goes back to 16 and not to 13, so only the second move
+                // is redone. Because _nextTutorialState is set before the call, NextState(16) passes
                 // its guard and runs case 16 again.
                 _nextTutorialState = 16;
                 NextState(_nextTutorialState);
                 break;
 
             case 19:
-                _nextTutorialState = 13;
+                _nextTutorialState = 16;
                 NextState(_nextTutorialState);
                 break;
 
@@ -726,13 +726,13 @@ public class TutorialManager : MonoBehaviour
 
         _nextTutorialState = nTS;
 
-        // Past state 18 the confirm and map controls have already been unlocked by earlier steps,
-        // so jumping straight in must unlock them here as well.
+        // Step 0 has already unlocked the map, and past state 18 the confirm button has been
+        // unlocked by earlier steps, so jumping straight in must unlock them here as well.
+        _mapButton.interactable = true;
+        _mapLock.SetActive(false);
         if (nTS > 18)
         {
             _confirmButton.interactable = true;
-            _mapButton.interactable = true;
-            _mapLock.SetActive(false);
         }
 
         // NextState only acts when its argument equals the expected state, so the value is lowered

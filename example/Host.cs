@@ -193,7 +193,7 @@ namespace Example
             {
                 text.Append(t.name).Append(" (parent ").Append(t.parent == null ? "-" : t.parent.name).Append(") at ").Append(((Vector2)t.position).ToString());
                 TMP_Text label = t.GetComponent<TMP_Text>();
-                if (label != null) text.Append(" text \"").Append(label.text.Replace("\n", " / ")).Append('"');
+                if (label != null) text.Append(" text \"").Append(label.text.Replace("\n", " / ")).Append("\" align ").Append(label.alignment).Append(label.font == null ? "" : " font " + label.font.name);
                 Graphic graphic = t.GetComponent<Graphic>();
                 if (graphic != null) text.Append(" colour ").Append(graphic.color.ToString());
                 Image image = t.GetComponent<Image>();

@@ -206,43 +206,69 @@ namespace Example
         {
             RectTransform leftBar = (RectTransform)Ui("LeftBar", canvas, 0, 0, 0, 0).transform;
             RectTransform rightBar = (RectTransform)Ui("RightBar", canvas, 0, 0, 0, 0).transform;
-            Anchor(leftBar, 0f, 0.06f);
-            Anchor(rightBar, 0.94f, 1f);
+            Anchor(leftBar, 0.2f, 0.25f);
+            Anchor(rightBar, 0.75f, 0.8f);
             Set(ui, "_leftBar", leftBar);
             Set(ui, "_rightBar", rightBar);
-            Set(ui, "_leftBarAnchors", new[] { new Vector2(0f, 0.06f), new Vector2(-0.06f, 0f), new Vector2(0f, 0.3f) });
-            Set(ui, "_rightBarAnchors", new[] { new Vector2(0.94f, 1f), new Vector2(1f, 1.06f), new Vector2(0.7f, 1f) });
-            Set(ui, "_blackScreens", new[] { (RectTransform)Img("BlackScreenLeft", canvas, 0, 0, 1920, 1080, false).transform, (RectTransform)Img("BlackScreenRight", canvas, 0, 0, 1920, 1080, false).transform });
-            Btn("BarsButton", canvas, -820, 380, 80, 80, ui.StartBarsAnimation);
+            Set(ui, "_leftBarAnchors", new[] { new Vector2(0.2f, 0.25f), new Vector2(0.1f, 0.15f) });
+            Set(ui, "_rightBarAnchors", new[] { new Vector2(0.75f, 0.8f), new Vector2(0.85f, 0.9f) });
+            RectTransform blackLeft = (RectTransform)Img("BlackScreenLeft", canvas, 0, 0, 0, 0, false).transform;
+            RectTransform blackRight = (RectTransform)Img("BlackScreenRight", canvas, 0, 0, 0, 0, false).transform;
+            Anchor(blackLeft, 0f, 0.2f);
+            Anchor(blackRight, 0.8f, 1f);
+            Set(ui, "_blackScreens", new[] { blackLeft, blackRight });
+            Btn("BarsButton", leftBar, 0, 360, 80, 80, ui.StartBarsAnimation);
 
             RectTransform panel = (RectTransform)Img("Menu", canvas, 0, 0, 0, 0).transform;
-            Anchor(panel, 1f, 1.5f);
+            Anchor(panel, -0.4f, 0.2f);
             Set(ui, "_menu", panel);
-            Set(ui, "_menuButton", (RectTransform)Btn("MenuButton", canvas, -820, 460, 80, 80, ui.StartMenuAnimation).transform);
-            Set(menu, "_textMeshProsHaveText", Texts("MenuText", panel, MenuLabels, -200, 460, -38));
+            Transform menuButtonHolder = Ui("MenuButtonHolder", leftBar, 0, 460, 80, 80).transform;
+            Set(ui, "_menuButton", (RectTransform)Btn("MenuButton", menuButtonHolder, 0, 0, 80, 80, ui.StartMenuAnimation).transform);
+            TMP_FontAsset[] fonts = { new TMP_FontAsset { name = "English" }, new TMP_FontAsset { name = "Persian" }, new TMP_FontAsset { name = "Medieval" } };
+            RTLTextMeshPro[] labels = Texts("MenuText", panel, MenuLabels, -200, 460, -38);
             RTLTextMeshPro[] numbers = Texts("MenuNumber", panel, 15, 200, 400, -50);
+            foreach (RTLTextMeshPro label in labels.Concat(numbers))
+            {
+                label.font = fonts[0];
+                label.alignment = TextAlignmentOptions.Left;
+            }
+            Set(menu, "_textMeshProsHaveText", labels);
             Set(menu, "_textMeshProsNumbers", numbers);
-            Set(menu, "_textMeshPros", Texts("MenuText", panel, 0, 0, 0, 0).Concat((RTLTextMeshPro[])Get(menu, "_textMeshProsHaveText")).ToArray());
+            Set(menu, "_textMeshPros", labels);
             Set(menu, "_textMeshProsDontChangeAlignment", numbers);
             Set(menu, "_menuSliders", Enumerable.Range(0, 3).Select(i => Ui("MenuSlider" + i, panel, 200, -300 - 40 * i, 300, 20).AddComponent<Slider>()).ToArray());
-            Set(menu, "_fontAssets", new[] { new TMP_FontAsset { name = "English" }, new TMP_FontAsset { name = "Persian" }, new TMP_FontAsset { name = "Medieval" } });
+            Set(menu, "_fontAssets", fonts);
 
             Transform dropdown = Ui("LanguageDropdown", panel, 0, -420, 300, 60).transform;
-            Set(menu, "_dropDownBackground", new[] { Img("DropDownBackground", dropdown, 0, 0, 300, 60) });
-            Set(menu, "_arrow", new[] { Ui("DropDownArrow", dropdown, 120, 0, 40, 40).transform });
-            Btn("LanguageButton", dropdown, 0, 0, 300, 60, () => menu.DropDownClicked(0));
-            Btn("EnglishOption", dropdown, 0, -60, 300, 60, () => bundles.ChangeLanguage(0), () => menu.DropDownClicked(0));
-            Btn("PersianOption", dropdown, 0, -120, 300, 60, () => bundles.ChangeLanguage(1), () => menu.DropDownClicked(0));
+            Button languageButton = Btn("LanguageButton", dropdown, 0, 0, 300, 60, () => menu.DropDownClicked(0));
+            Set(menu, "_arrow", new[] { Img("DropDownArrow", languageButton.transform, 120, 0, 40, 40).transform });
+            Image list = Img("DropDownBackground", dropdown, 0, -90, 300, 120, false);
+            Set(menu, "_dropDownBackground", new[] { list });
+            Button english = Btn("EnglishOption", list.transform, 0, 30, 300, 60, () => bundles.ChangeLanguage(0), () => menu.DropDownClicked(0));
+            Button persian = Btn("PersianOption", list.transform, 0, -30, 300, 60, () => bundles.ChangeLanguage(1), () => menu.DropDownClicked(0));
+            Text("EnglishOptionLabel", english.transform, 0, 0, 280, 50, "English");
+            Text("PersianOptionLabel", persian.transform, 0, 0, 280, 50, "فارسی");
             Set(menu, "_MedivalFontButton", new[] { Btn("MedievalFontButton", panel, -200, -480, 200, 60, menu.MedievalFontActive).gameObject, Img("MedievalFontOn", panel, -200, -480, 200, 60, false).gameObject });
             Btn("RightHandButton", panel, 100, -480, 100, 60, () => wars.RLHand_isR(true));
             Btn("LeftHandButton", panel, 220, -480, 100, 60, () => wars.RLHand_isR(false));
-            Set(menu, "handButtonBorders", new[] { Img("RightHandBorder", panel, 100, -480, 110, 70).gameObject, Img("LeftHandBorder", panel, 220, -480, 110, 70).gameObject });
+            Set(menu, "handButtonBorders", new[] { Img("RightHandBorder", panel, 100, -480, 110, 70).gameObject, Img("LeftHandBorder", panel, 220, -480, 110, 70, false).gameObject });
             Set(audio, "musicSlider", Ui("MusicSlider", panel, -200, -360, 300, 20).AddComponent<Slider>());
             Set(audio, "sfxSlider", Ui("SfxSlider", panel, -200, -390, 300, 20).AddComponent<Slider>());
-            FrameRatePanel(panel);
+            FrameRatePanel(panel, labels[12]);
+            Tooltips(canvas);
         }
 
-        private static object Get(object target, string field) => target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+        /// <summary>The tooltip triggers past the inventory slots: 4 to 7 the four gauges, 8 the years of the reign.</summary>
+        private static void Tooltips(RectTransform canvas)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                _tooltips[4 + i] = (RectTransform)canvas.Find("Parties/Party" + i);
+                Tooltip(_tooltips[4 + i].gameObject, 4 + i);
+            }
+            _tooltips[8] = (RectTransform)canvas.Find("YearBox");
+            Tooltip(_tooltips[8].gameObject, 8);
+        }
 
         private static void Anchor(RectTransform rt, float minX, float maxX)
         {
@@ -251,7 +277,7 @@ namespace Example
             rt.sizeDelta = Vector2.zero;
         }
 
-        private static void FrameRatePanel(Transform panel)
+        private static void FrameRatePanel(Transform panel, RTLTextMeshPro styleSource)
         {
             GameObject root = Ui("FrameRatePanel", panel, 0, -200, 600, 200);
             FrameRateSettingsUI settings = root.AddComponent<FrameRateSettingsUI>();
@@ -267,7 +293,7 @@ namespace Example
             Set(settings, "_maxFpsPrevButton", Btn("MaxFpsPrev", root.transform, 20, -30, 40, 40));
             Set(settings, "_maxFpsNextButton", Btn("MaxFpsNext", root.transform, 180, -30, 40, 40));
             Set(settings, "_maxFpsNote", Text("MaxFpsNote", root.transform, 0, -70, 500, 30));
-            Set(settings, "_styleSource", Text("FrameRateStyle", root.transform, 0, 0, 10, 10));
+            Set(settings, "_styleSource", styleSource);
         }
 
         private static void LanguagePanel(RectTransform canvas, AssetBundleManager bundles)

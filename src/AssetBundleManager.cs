@@ -284,6 +284,9 @@ public class AssetBundleManager : MonoBehaviour
             return card2;
         }
         int indexOfDesieredCard = _numberCardList.IndexOf(desieredCardNumberData);
+        // A card from outside the deck (afterlife, minigame, map event, death) has no text here.
+        if (indexOfDesieredCard < 0)
+            return (null, desieredCardNumberData);
         var card = (_textCardList[indexOfDesieredCard], _numberCardList[indexOfDesieredCard]);
         return card;
     }

@@ -1271,6 +1271,9 @@ public class CardManager : MonoBehaviour
     public void CorrectLanguage()
     {
         _nextCardResult = AssetBundleManager.instance.FindTheCard(_showCardNumbers);
+        // Such a card keeps its texts; the next card comes in the new language.
+        if (_nextCardResult.Item1 == null)
+            return;
         _showCardTexts = _nextCardResult.Item1;
         _showCardNumbers = _nextCardResult.Item2;
         SetupCard();

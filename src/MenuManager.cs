@@ -133,6 +133,7 @@ public class MenuManager : MonoBehaviour
     {
         if (_isRightAlignemnt == isRightAlignemnt)
             return;
+        _isRightAlignemnt = isRightAlignemnt;
         foreach (RTLTextMeshPro UI in _textMeshProsDontChangeAlignment)
         {
             UI.font = _fontAssets[languageIndex];

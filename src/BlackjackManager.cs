@@ -199,10 +199,9 @@ public class BlackjackManager : MonoBehaviour
     {
         _playerCards.Clear();
         _dealerCards.Clear();
-        if (_tutorialIndex > BetCard)
-        {
-            _tutorialIndex = BetCard;
-        }
+        // Once the bet card has been seen later games start at it; a leave during the rules
+        // shows them again.
+        _tutorialIndex = _tutorialIndex > BetCard ? BetCard : 0;
         UIManager.instance.ShowMinigamesButton(true);
         CardManager.instance.SetBlackJackOrTutorialStatus(false);
     }
@@ -236,7 +235,7 @@ public class BlackjackManager : MonoBehaviour
     {
         _playerCards.Clear();
         _dealerCards.Clear();
-        CardManager.instance.SetupForBlackjack(_cardTexts[RefusalCard], _cardNums[RefusalCard]);
+        ShowCard(RefusalCard);
         UIManager.instance.ShowMinigamesButton(true);
         StartCoroutine(ActiveCardControllerWithDelay());
         StartCoroutine(SetBlackJackOrTutorialStatusWithDelay(false));

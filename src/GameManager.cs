@@ -20,14 +20,15 @@ public class GameManager : MonoBehaviour
 
     private void Start()
     {
+        // Each map keeps its own save, named after its scene.
+        _slotName = SceneManager.GetActiveScene().name;
+
         // Only a map scene has an AssetBundleManager; the main menu has nothing to load.
         if (AssetBundleManager.instance == null)
         {
             return;
         }
 
-        // Each map keeps its own save, named after its scene.
-        _slotName = SceneManager.GetActiveScene().name;
         _playerData = SaveSystem.LoadPlayer(_slotName);
 
         // Without a save the language panel stays up, and its choice starts the new game through

@@ -630,7 +630,7 @@ public class EnemyWarCommander : MonoBehaviour{
                 {
                     foreach (StateButton item in stateButton.neighborStates)
                     {
-                        if (item.transform.parent != transform && tempSoldierSide < ((GetSoldiersNumberInState(stateButton) + 1) / (WarsManager.instance.GetSoldiersNumberInState(item) + 1)))
+                        if (WarsManager.instance.GetByteOfCountry(item.transform.parent) == i && tempSoldierSide < ((GetSoldiersNumberInState(stateButton) + 1) / (WarsManager.instance.GetSoldiersNumberInState(item) + 1)))
                         {
                             tempSoldierSide = ((GetSoldiersNumberInState(stateButton) + 1) / (WarsManager.instance.GetSoldiersNumberInState(item) + 1));
                             temp.ourState = stateButton;
@@ -1067,7 +1067,7 @@ public class EnemyWarCommander : MonoBehaviour{
         _stateSoldierDictionary[state] = new SoldierPackWC();
         _stateSoldierDictionary[state].image = WarsManager.instance.DequeueSoldierFromPool();
         bool areWeCling = false;
-        _stateSoldierDictionary[state].numText = _stateSoldierDictionary[state].image.transform.parent.GetComponentInChildren<TextMeshProUGUI>();
+        _stateSoldierDictionary[state].numText = _stateSoldierDictionary[state].image.transform.parent.GetComponentInChildren<TextMeshProUGUI>(true);
         _stateSoldierDictionary[state].image.transform.parent.position = new Vector3(state.transform.position.x, state.transform.position.y);
         _stateSoldierDictionary[state].countt = 0;
 

@@ -1828,6 +1828,11 @@ public class WarsManager : MonoBehaviour
             _ourActiveLineHelpers.Add(record);
             _numberOfOurStates--;
             _borderStates.Remove(lostState);
+            // Our neighbours of a lost state now border its new owner.
+            foreach (StateButton state in lostState.neighborStates)
+            {
+                if (state.transform.parent == _countries[0] && !_borderStates.Contains(state)) _borderStates.Add(state);
+            }
             // A base lost by us passes to the attacker's country, or back into our timer list if
             // the attacker is country 0.
             if (_militaryBase.Contains(lostState))
@@ -1874,6 +1879,7 @@ public class WarsManager : MonoBehaviour
     void              ConqueredState(StateButton conqState)
     {
         conqState.transform.parent = _countries[0].transform;
+        _numberOfOurStates++;
         if (!_borderStates.Contains(conqState)) _borderStates.Add(conqState);
         conqState.stateImage.color = Color.white;
         if (MapEventsHandler.instance != null) MapEventsHandler.instance.OnStateConquered(conqState);

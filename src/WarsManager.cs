@@ -751,7 +751,7 @@ public class WarsManager : MonoBehaviour
         {
             if (indexOFPreparedSoldier == -1)
             {
-                availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, true);
+                availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, originState.transform.parent == _countries[0]);
             }
             else
             {

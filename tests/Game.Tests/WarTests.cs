@@ -118,11 +118,14 @@ namespace Game.Tests
             using Play play = AfterTutorial(magicalSaddle: true);
 
             Assert.Contains("TwoEnergyText: 6", play.Do("tap MapButton", "wait 1", "tap Camelot", "wait 1", "show"));
-            play.Do("tap Somerset", "wait 1", "tap ConfirmButton", "wait 15");
+            play.Do("tap Elmet", "wait 1", "drag 400 0", "tap ConfirmButton", "wait 35");
+            Assert.Equal("OurCountry", Owner("Elmet"));
+            Assert.Equal(5, Soldiers("Rheged"));
+            play.Do("tap Camelot", "wait 1", "tap Somerset", "wait 1", "tap ConfirmButton", "wait 15");
 
-            Assert.Equal(6, Soldiers("Somerset"));
+            Assert.Equal(2, Soldiers("Somerset"));
             string status = play.Do("tap Somerset", "wait 1", "show");
-            Assert.Contains("OneEnergyText: 6", status);
+            Assert.Contains("OneEnergyText: 2", status);
             Assert.Contains("ZzzText: 0", status);
         }
 

@@ -375,27 +375,29 @@ namespace Example
             RTLTextMeshPro text = Text("TutorialText", board, 0, 0, 1100, 180);
             Anim(text.gameObject);
             Set(tutorial, "_toturialText", text);
-            Set(tutorial, "_material", new Material(Shader.Find("UI/Focus")) { name = "Focus" });
+            Material focus = new Material(Shader.Find("UI/Focus")) { name = "Focus" };
+            Set(tutorial, "_material", focus);
             GameObject ok = Btn("OkButton", board, 500, -80, 120, 60, () => tutorial.NextState(31), () => tutorial.NextState(28), () => tutorial.NextState(27), () => tutorial.NextState(20), () => tutorial.NextState(12), () => tutorial.NextState(10), () => tutorial.NextState(9), () => tutorial.NextState(8), () => tutorial.NextState(5), () => tutorial.NextState(4)).gameObject;
             ok.SetActive(false);
             Set(tutorial, "_OkButton", ok);
             Image overlay = Img("TutorialOverlay", world, 0, 0, 1920, 1080);
             overlay.raycastTarget = false;
-            overlay.material = (Material)Get(tutorial, "_material");
+            overlay.material = focus;
             Set(tutorial, "_tutorialOverlay", overlay.gameObject);
             Set(tutorial, "_mapLock", Img("MapLock", canvas.Find("MapButton"), 0, 0, 60, 60).gameObject);
             Button mapButton = canvas.Find("MapButton").GetComponent<Button>();
             mapButton.interactable = false;
             Set(tutorial, "_mapButton", mapButton);
-            ((Button)Get(tutorial, "_cardButton")).interactable = false;
-            ((Button)Get(tutorial, "_confirmButton")).interactable = false;
+            T Part<T>(string name) where T : Component => world.GetComponentsInChildren<T>(true).First(c => c.name == name);
+            Part<Button>("CardButton").interactable = false;
+            Part<Button>("ConfirmButton").interactable = false;
             GameObject hand = Img("PointerHand", canvas, 0, 0, 100, 100).gameObject;
             Anim(hand);
             PointerHand pointer = hand.AddComponent<PointerHand>();
             Set(pointer, "_mapViewport", (RectTransform)world.Find("MapViewport"));
             Set(pointer, "rippleMat", new Material(Shader.Find("UI/Ripple")) { name = "Ripple" });
-            RectTransform Target(string name) => (RectTransform)world.GetComponentsInChildren<StateButton>(true).First(s => s.name == name).transform;
-            Set(tutorial, "_targetRectTransforms", new[] { (RectTransform)mapButton.transform, Target("Camelot"), Target("Wessex"), Target("Cornwall"), (RectTransform)((Button)Get(tutorial, "_cardButton")).transform, Target("Elmet"), Target("Gododdin"), null, null });
+            RectTransform Target(string name) => (RectTransform)Part<Image>(name).transform;
+            Set(tutorial, "_targetRectTransforms", new[] { (RectTransform)mapButton.transform, Target("Camelot"), Target("Wessex"), Target("Cornwall"), Target("CardButton"), Target("Elmet"), Target("Gododdin"), null, null });
         }
 
         private static void Weather(RectTransform canvas, WeatherManager weather)

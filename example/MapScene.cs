@@ -397,7 +397,7 @@ namespace Example
             Set(pointer, "_mapViewport", (RectTransform)world.Find("MapViewport"));
             Set(pointer, "rippleMat", new Material(Shader.Find("UI/Ripple")) { name = "Ripple" });
             RectTransform Target(string name) => (RectTransform)Part<Image>(name).transform;
-            Set(tutorial, "_targetRectTransforms", new[] { (RectTransform)mapButton.transform, Target("Camelot"), Target("Wessex"), Target("Cornwall"), Target("CardButton"), Target("Elmet"), Target("Gododdin"), null, null });
+            Set(tutorial, "_targetRectTransforms", new[] { (RectTransform)mapButton.transform, Target("Wessex"), Target("Camelot"), Target("Camelot"), Target("CardButton"), Target("Elmet"), Target("Gododdin"), null, null });
         }
 
         private static void Weather(RectTransform canvas, WeatherManager weather)
@@ -502,7 +502,7 @@ namespace Example
             Set(wars, "_warCommandersList", new List<EnemyWarCommander> { north, saxons });
             Set(wars, "_numberOfOurStates", (short)4);
             Set(wars, "_totalNumberOFStates", (short)10);
-            Set(wars, "_militaryBase", new List<StateButton> { camelot, a3, b3 });
+            Set(wars, "_militaryBase", new List<StateButton> { camelot, ourC, a3, b3 });
             Set(wars, "_camelot", camelot);
             Set(wars, "_specialStates", new[] { camelot });
             Set(wars, "_soldierBox", soldierBox);
@@ -514,7 +514,7 @@ namespace Example
             Set(wars, "_arrow", Img("AttackArrow", mapObject.transform, 0, 0, 40, 200, false));
             Set(wars, "_warProgressImage", new List<Image> { Filled("WarProgress", camelot.transform, 0, 60, 80, 10, 0f) });
             Set(wars, "_preMadeSoldierStates", new List<StateButton> { camelot, ourA, ourC, a1, a2, a3, b1, b2, b3 });
-            Set(wars, "_preMadeSoldierNum", new List<byte> { 4, 2, 3, 4, 3, 2, 3, 2, 4 });
+            Set(wars, "_preMadeSoldierNum", new List<byte> { 6, 2, 3, 4, 3, 2, 3, 2, 4 });
             Set(wars, "_warImageColors", Enumerable.Range(0, 7).Select(i => new Color(0.2f * i % 1f, 0.5f, 0.5f, 1f)).ToArray());
             Set(wars, "_arrowColors", new[] { Color.green, Color.red });
             Set(wars, "_battleCrySFX", new AudioClipPool[0]);

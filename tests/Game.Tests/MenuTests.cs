@@ -26,7 +26,9 @@ namespace Game.Tests
         {
             using Play play = new Play();
             play.Do(NewGame);
-            string stats = play.Do("swipe right", "wait 1", "swipe right", "wait 1", "swipe left", "wait 1", "swipe right", "wait 2", "show");
+            play.Do("swipe right", "wait 1", "swipe right", "wait 1");
+            TutorialTests.EndStartedTutorial(play);
+            string stats = play.Do("swipe left", "wait 1", "swipe right", "wait 2", "show");
             Assert.Contains("MenuNumber1: 5", stats);
             Assert.Contains("MenuNumber2: 3", stats);
             Assert.Contains("MenuNumber4: 107", stats);

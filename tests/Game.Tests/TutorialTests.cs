@@ -31,6 +31,13 @@ namespace Game.Tests
         /// <summary>Every command that plays the tutorial of a new game from the main menu to its end (with paceToWallClock).</summary>
         internal static readonly string[] Steps = ToStart.Concat(ToFirstSelection).Concat(ToEnd).ToArray();
 
+        /// <summary>Ends a tutorial that the swipe of card 2 has just started, as a restored save would, and closes the map it opens on the way.</summary>
+        internal static void EndStartedTutorial(Play play)
+        {
+            TutorialManager.instance.SetNextTutorialState(32);
+            play.Do("tap MapButton", "wait 1", "tap CardButton", "wait 1");
+        }
+
         private static string Text(Play play, params string[] commands) => play.Do(commands.Append("show").ToArray()).Split('\n').FirstOrDefault(l => l.StartsWith("TutorialText: ")) ?? "";
 
         private static float HandTo(string target) => Vector2.Distance(Host.Find("PointerHand").transform.position, Host.Find(target).transform.position);

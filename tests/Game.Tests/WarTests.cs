@@ -159,6 +159,8 @@ namespace Game.Tests
         public void EachNewYearTheEnemiesPlanMoveAndThenTakeAState()
         {
             using Play play = AfterTutorial();
+            play.Do("swipe right", "wait 1", "swipe left", "wait 1");
+            TutorialTests.EndStartedTutorial(play);
 
             for (int i = 0; i < 8 && !play.Do("show").Contains("Year: 107"); i++) play.Do(i % 2 == 0 ? "swipe right" : "swipe left", "wait 1");
             Assert.Equal("Rheged>Cornwall", string.Join(";", Commander("NorthMarch").PlannedWars.Select(w => w.ourState.name + ">" + w.enemyState.name)));

@@ -153,8 +153,8 @@ namespace Game.Tests
         {
             using Play play = new Play();
             play.Do(ToStart);
-            TutorialManager.instance.SetNextTutorialState(32);
-            play.Do("tap MapButton", "wait 1", "tap CardButton", "wait 1", "swipe right", "wait 2");
+            EndStartedTutorial(play);
+            play.Do("swipe right", "wait 2");
             CardManager.instance.AddToYear(2);
             play.Do("swipe left", "wait 2");
             CardManager.instance.AddToYear(1);

@@ -38,9 +38,11 @@ namespace Game.Tests
             Assert.StartsWith("Menu (parent Canvas) at (960.00", play.Do("tap MenuButton", "wait 1.5", "show Menu"));
             Assert.Contains("MenuButton (parent MenuButtonHolder) at (544.00", play.Do("show LeftBar"));
 
-            Assert.StartsWith("MapLeftPanel (parent MapPanel) at (1660.00", play.Do("tap LeftHandButton", "show MapLeftPanel"));
+            TutorialManager.instance.SetNextTutorialState(32);
+            Assert.StartsWith("MapLeftPanel (parent MapPanel) at (1660.00", play.Do("tap LeftHandButton", "tap MapButton", "wait 1", "show MapLeftPanel"));
             Assert.Contains("LeftHandBorder", play.Do("show Menu"));
             Assert.StartsWith("MapLeftPanel (parent MapPanel) at (260.00", play.Do("tap RightHandButton", "show MapLeftPanel"));
+            play.Do("tap CardButton", "wait 1");
             Assert.DoesNotContain("LeftHandBorder", play.Do("show Menu"));
             play.Do("slide MusicSlider 0.5", "slide SfxSlider 0.25");
             Assert.Equal(-6.02f, Mixer("MusicVolume"), 2);

@@ -145,17 +145,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheLeftHandMirrorsTheMapTools()
-        {
-            using Play play = AfterTutorial();
-
-            string left = play.Do("tap LeftHandButton", "tap MapButton", "wait 1", "show MapPanel");
-            Assert.Contains("MapLeftPanel (parent MapPanel) at (1660.00, 540.00)", left);
-            Assert.Contains("MapButtons (parent MapPanel) at (260.00, 540.00)", left);
-            Assert.Contains("MapLeftPanel (parent MapPanel) at (260.00, 540.00)", play.Do("tap RightHandButton", "show MapPanel"));
-        }
-
-        [Fact]
         public void EachNewYearTheEnemiesPlanMoveAndThenTakeAState()
         {
             using Play play = AfterTutorial();

@@ -306,26 +306,37 @@ namespace Example
 
             RectTransform field = (RectTransform)Img("JoustingField", canvas, 0, 0, 1600, 900, false).transform;
             Set(jousting, "_parentRectTransform", field);
-            RectTransform us = (RectTransform)Img("OurKnight", field, -600, -100, 160, 200).transform;
-            RectTransform enemy = (RectTransform)Img("EnemyKnight", field, 600, 100, 160, 200).transform;
+            // The riders face each other on one line (the enemy turned about y), each with its shield held high
+            // and its lance a separate object at its hip, so a raised lance reaches the other's shield.
+            RectTransform us = (RectTransform)Img("OurKnight", field, -600, -100, 160, 240).transform;
+            RectTransform enemy = (RectTransform)Img("EnemyKnight", field, 600, -100, 160, 240).transform;
+            enemy.localEulerAngles = new Vector3(0f, 180f, 0f);
             Anim(us.gameObject);
             Anim(enemy.gameObject);
             Set(jousting, "_us", us);
             Set(jousting, "_enemy", enemy);
-            RectTransform ourLance = (RectTransform)Img("OurLance", us, 60, 40, 300, 20).transform;
-            RectTransform enemyLance = (RectTransform)Img("EnemyLance", enemy, -60, -40, 300, 20).transform;
+            RectTransform ourLance = (RectTransform)Img("OurLance", field, -600, -160, 300, 20).transform;
+            RectTransform enemyLance = (RectTransform)Img("EnemyLance", field, 600, -160, 300, 20).transform;
             ourLance.pivot = new Vector2(0f, 0.5f);
-            enemyLance.pivot = new Vector2(1f, 0.5f);
+            enemyLance.pivot = new Vector2(0f, 0.5f);
+            ourLance.localEulerAngles = new Vector3(0f, 0f, 10f);
+            enemyLance.localEulerAngles = new Vector3(0f, 180f, 10f);
             Set(jousting, "_ourLance", ourLance);
             Set(jousting, "_enemyLance", enemyLance);
             Set(jousting, "_ourLancePoint", (RectTransform)Ui("OurLancePoint", ourLance, 150, 0, 10, 10).transform);
-            Set(jousting, "_enemyLancePoint", (RectTransform)Ui("EnemyLancePoint", enemyLance, -150, 0, 10, 10).transform);
-            Set(jousting, "_ourShield", (RectTransform)Img("OurShield", us, 40, 0, 60, 120).transform);
-            Set(jousting, "_enemyShield", (RectTransform)Img("EnemyShield", enemy, -40, 0, 60, 120).transform);
+            Set(jousting, "_enemyLancePoint", (RectTransform)Ui("EnemyLancePoint", enemyLance, 150, 0, 10, 10).transform);
+            Set(jousting, "_ourShield", (RectTransform)Img("OurShield", us, 40, 60, 60, 120).transform);
+            Set(jousting, "_enemyShield", (RectTransform)Img("EnemyShield", enemy, 40, 60, 60, 120).transform);
             Set(jousting, "_turnPoints", new[] { (RectTransform)Ui("TurnPoint0", field, -700, 0, 10, 10).transform, (RectTransform)Ui("TurnPoint1", field, 700, 0, 10, 10).transform });
-            Transform board = Ui("ScoreBoard", canvas, 0, 400, 900, 120, false).transform;
+            Transform board = Ui("ScoreBoard", field, 0, 350, 900, 120).transform;
             Transform scores = Ui("Scores", board, 0, 0, 900, 120).transform;
-            Set(jousting, "_scoresToggle", Enumerable.Range(0, 18).Select(i => Img("Score" + i, scores, -400 + 100 * (i % 9), i < 9 ? 30 : -30, 40, 40).gameObject.AddComponent<Toggle>()).ToArray());
+            Toggle[] toggles = new Toggle[18];
+            for (int i = 0; i < 18; i++)
+            {
+                toggles[i] = Img("Score" + i, scores, -400 + 100 * (i % 9), i < 9 ? 30 : -30, 40, 40).gameObject.AddComponent<Toggle>();
+                toggles[i].onValueChanged.AddListener(Img("Score" + i + "Mark", toggles[i].transform, 0, 0, 30, 30, false).gameObject.SetActive);
+            }
+            Set(jousting, "_scoresToggle", toggles);
             Set(jousting, "_horseGalloping", Clips("Gallop", 2));
             Set(jousting, "_swordHitting", Clips("SwordHit", 2));
         }

@@ -144,8 +144,7 @@ public class Jousting : MonoBehaviour
             // twice.
             if (_warTutorialTappingCheck)
             {
-                // This relies on the tutorial drop being _coroutines[0], which holds only while
-                // TutorialTappingCheck is the only thing that has added to the list.
+                // The tutorial drop is _coroutines[0]: CloseTheGame empties the list.
                 StopCoroutine(_coroutines[0]);
                 _coroutines.RemoveAt(0);
 
@@ -318,10 +317,8 @@ public class Jousting : MonoBehaviour
                     yield return null;
                 }
 
-                // Snaps exactly onto the turn point so each pass starts from the same x; the
-                // difference is multiplied by Vector3.one, so y and z shift by the same amount as
-                // x.
-                thisFrameMovement = (_turnPoints[nextTurnPoint].position.x * direction - _us.position.x * direction) * Vector3.one;
+                // Snaps exactly onto the turn point so each pass starts from the same x.
+                thisFrameMovement = (_turnPoints[nextTurnPoint].position.x - _us.position.x) * Vector3.right;
                 _us.position += thisFrameMovement;
                 _enemy.position -= thisFrameMovement;
                 _ourLance.position += thisFrameMovement;
@@ -513,6 +510,7 @@ public class Jousting : MonoBehaviour
         {
             StopCoroutine(t);
         }
+        _coroutines.Clear();
         _joustingButton.interactable = true;
 
         _parentRectTransform.gameObject.SetActive(false);

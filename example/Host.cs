@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -48,7 +49,8 @@ namespace Example
                     Drag(new Vector2(Number(words[1]), Number(words[2])));
                     return "";
                 case "tap":
-                    Tap(rest);
+                    if (words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x) && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float y)) TapAt(new Vector2(x, y));
+                    else Tap(rest);
                     return "";
                 case "hover":
                     ExecuteEvents.ExecuteHierarchy(Find(rest), Pointer(Find(rest)), ExecuteEvents.pointerEnterHandler);
@@ -128,7 +130,20 @@ namespace Example
         private static void Tap(string name)
         {
             GameObject go = Find(name);
-            PointerEventData data = Pointer(go);
+            Tap(go, Pointer(go));
+        }
+
+        /// <summary>A tap at a screen point lands on the topmost raycast target there, as a finger's does.</summary>
+        private static void TapAt(Vector2 point)
+        {
+            PointerEventData data = new PointerEventData(EventSystem.current) { position = point, pressPosition = point };
+            List<RaycastResult> hits = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(data, hits);
+            Tap(hits.Count > 0 ? hits[0].gameObject : null, data);
+        }
+
+        private static void Tap(GameObject go, PointerEventData data)
+        {
             InputHost.SetPointer(data.position, false);
             InputHost.SetPointer(data.position, true);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
@@ -202,6 +217,8 @@ namespace Example
                     if (image.type == Image.Type.Filled) text.Append(" fill ").Append(image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
                     if (image.sprite != null) text.Append(" sprite ").Append(image.sprite.name);
                 }
+                Slider slider = t.GetComponent<Slider>();
+                if (slider != null) text.Append(" value ").Append(slider.value.ToString("0.00", CultureInfo.InvariantCulture));
                 text.Append('\n');
             }
             return text.ToString();

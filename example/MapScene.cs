@@ -46,6 +46,7 @@ namespace Example
             DeathMenu(canvas, death);
             Tutorial(canvas, tutorial, world);
             Weather(canvas, weather);
+            RegionBuilder();
 
             Set(bundles, "_bundleCount", 2);
             Set(bundles, "_loadingScreen", Ui("LoadingScreen", canvas, 0, 0, 1920, 1080, false));
@@ -371,8 +372,11 @@ namespace Example
             Set(weather, "_canvasHighLayer", high.AddComponent<Canvas>());
             foreach ((string field, Transform parent) in new[] { ("_snowNotMuch", low.transform), ("_snowALot", high.transform), ("_rainNotMuch", low.transform), ("_rainALot", high.transform) })
             {
-                RawImage layer = Fill(field.TrimStart('_'), parent, false).AddComponent<RawImage>();
+                RawImage layer = Ui(field.TrimStart('_'), parent, 0, 0, 0, 1080, false).AddComponent<RawImage>();
                 layer.raycastTarget = false;
+                layer.rectTransform.anchorMin = new Vector2(0f, 1f);
+                layer.rectTransform.anchorMax = Vector2.one;
+                layer.rectTransform.pivot = new Vector2(0.5f, 0f);
                 Set(weather, field, (RectTransform)layer.transform);
                 layer.material = new Material(Shader.Find("UI/Weather")) { name = field.TrimStart('_') };
                 Set(weather, field + "Material", layer.material);
@@ -389,9 +393,20 @@ namespace Example
             Set(weather, "_notMuchAngle", 10f);
         }
 
+        /// <summary>The editor tool that lays region art out from a JSON atlas description: its canvas, region prefab and regions JSON.</summary>
+        private static void RegionBuilder()
+        {
+            RegionFromAtlasBuilder builder = new GameObject("RegionBuilder").AddComponent<RegionFromAtlasBuilder>();
+            builder.canvasRect = Canvas("RegionCanvas");
+            Image region = Img("Region", null, 0, 0, 100, 100);
+            region.raycastTarget = false;
+            builder.regionPrefab = Engine.MakePrefab(region.gameObject);
+            builder.jsonAsset = Resources.LoadAll<TextAsset>("RegionMap")[0];
+        }
+
         private static void OpenMap(bool open)
         {
-            GameObject panel = Object.FindObjectsByType<WorldMap>(FindObjectsInactive.Include)[0].transform.parent.parent.gameObject;
+            GameObject panel = Object.FindObjectsByType<WorldMap>(FindObjectsInactive.Include)[0].transform.parent.gameObject;
             panel.SetActive(open);
             CardController.instance.MapStatus(open);
             CardManager.instance.MapStatus(open);
@@ -581,32 +596,40 @@ namespace Example
         private static void Clouds(Transform panel)
         {
             GameObject layer = Ui("Clouds", panel, 0, 0, 1920, 1080);
+            Canvas overMap = layer.AddComponent<Canvas>();
+            overMap.overrideSorting = true;
+            overMap.sortingOrder = 1;
             CloudSpawner spawner = layer.AddComponent<CloudSpawner>();
             RectTransform shadows = (RectTransform)Ui("CloudShadows", layer.transform, 0, 0, 1920, 1080).transform;
             RectTransform clouds = (RectTransform)Ui("CloudLayer", layer.transform, 0, 0, 1920, 1080).transform;
             Set(spawner, "_cloudParent", clouds);
             Set(spawner, "_cloudShadowParent", shadows);
             Image cloud = Img("Cloud", null, 0, 0, 240, 140);
-            cloud.gameObject.AddComponent<Cloud>();
-            Anim(cloud.gameObject);
+            Cloud tappable = cloud.gameObject.AddComponent<Cloud>();
+            tappable.image = cloud;
+            tappable.animator = Anim(cloud.gameObject);
             Set(spawner, "_cloudPrefab", Engine.MakePrefab(cloud.gameObject).GetComponent<Image>());
             Set(spawner, "_cloudShadowPrefab", Engine.MakePrefab(Img("CloudShadow", null, 0, 0, 240, 140).gameObject).GetComponent<Image>());
             Set(spawner, "_stormCloudPrefab", Engine.MakePrefab(Img("StormCloud", null, 0, 0, 240, 140).gameObject).GetComponent<Image>());
             Set(spawner, "_cloudSprites", Enumerable.Range(0, 3).Select(i => Sprite("Cloud" + i)).ToArray());
             Set(spawner, "_cloudSpritesShadows", Enumerable.Range(0, 3).Select(i => Sprite("CloudShadow" + i)).ToArray());
-            Set(spawner, "_poolSize", 20);
-            Transform data = Ui("ChaosData", layer.transform, 0, 400, 800, 200).transform;
+            Set(spawner, "_poolSize", 40);
+            Transform data = Ui("ChaosData", layer.transform, 0, 400, 800, 200, false).transform;
+            Set(spawner, "_chaosDataParentAnimator", Anim(data.gameObject));
             Set(spawner, "_scoreNumText", Text("CloudScoreNum", data, 200, 0, 100, 50));
-            Set(spawner, "_scoreText", Text("CloudScore", data, 0, 0, 300, 50));
+            Set(spawner, "_scoreText", Text("CloudScore", data, 0, 0, 300, 50, "Score"));
             Slider timer = Ui("CloudTimer", data, 0, -50, 600, 20).AddComponent<Slider>();
             Anim(timer.gameObject);
             Set(spawner, "_timerSlider", timer);
             Set(spawner, "_scoreSlider", Ui("CloudScoreSlider", data, 0, -80, 600, 20).AddComponent<Slider>());
-            Set(spawner, "_buttons", Ui("CloudButtons", layer.transform, 0, 0, 10, 10));
-            Set(spawner, "_chaosDataParentAnimator", Anim(Ui("ChaosDataPanel", layer.transform, 0, 300, 800, 200, false)));
+            Set(spawner, "_buttons", panel.Find("MapButtons").gameObject);
             Transform counter = Ui("CloudCounter", layer.transform, 0, 480, 400, 60).transform;
-            Set(spawner, "_cloudCounter", Images("CloudCounter", counter, 5, -160, 0, 80, 0, 50, 50));
+            Image[] icons = Images("CloudCounter", counter, 5, -160, 0, 80, 0, 50, 50);
+            foreach (Image icon in icons) icon.color = new Color(0f, 0f, 0f, 0.3f);
+            Set(spawner, "_cloudCounter", icons);
             Set(spawner, "_popSFX", Clips("Pop", 3));
+            Set(spawner, "_dogCryingSFX", new AudioClip { name = "DogCrying" });
+            Set(spawner, "_stampedeSFX", new AudioClip { name = "Stampede" });
         }
     }
 }

@@ -317,7 +317,7 @@ public class CloudSpawner : MonoBehaviour
                 shadowPool[index].sprite = _cloudSpritesShadows[randNum % _cloudSprites.Length];
                 cl.image.enabled = true;
                 // اگر ابر خاص پیدا شد و چاوس در حال اجرا بود، ابر را طوفانی کن!
-                if (_chaosIsRunning && randNum / _chanceOfStromCloudeInEvery == 0)
+                if (_chaosIsRunning && randNum / _cloudSprites.Length == 0)
                 {
                     cl.isStorm=true;
                     cl.image.color = Color.black;
@@ -383,7 +383,7 @@ public class CloudSpawner : MonoBehaviour
 
                 // A full queue means every pooled cloud is back, which is how the storm round ends
                 // once spawning has stopped.
-                if (_chaosIsRunning && _poolQueue.Count == _poolSize)
+                if (_chaosIsRunning && _timerSlider.value >= 1f && _poolQueue.Count == _poolSize)
                 {
                     StartCoroutine(LastCloudOfChaos());
                 }
@@ -527,7 +527,7 @@ public class CloudSpawner : MonoBehaviour
         else
         {
             _lastCloudTappedIn = Time.time;
-            _cloudNeedToChaos--;
+            if (_cloudNeedToChaos > 0) _cloudNeedToChaos--;
             // Counter index 0 is only lit on the tap that starts the round.
             if(_cloudNeedToChaos > 0)
             {
@@ -557,7 +557,7 @@ public class CloudSpawner : MonoBehaviour
         yield return new WaitForSeconds(1f);
         _chaosDataParentAnimator.gameObject.SetActive(true);
         _chaosDataParentAnimator.SetTrigger("ShowQuestion");
-        _scoreSlider.value = 0;
+        _scoreSlider.value = 0.5f;
         _timerSlider.value = 0;
         _scoreNumText.text = "0";
 
@@ -591,12 +591,13 @@ public class CloudSpawner : MonoBehaviour
             cl.isStorm = false;
         }
         cl.gameObject.SetActive(false);
-        activeClouds.Remove(cloudIndex);
-        _poolQueue.Enqueue(cloudIndex);
+        // A cloud that drifted past the despawn circle during its burst is already back in the pool.
+        if (activeClouds.Remove(cloudIndex))
+            _poolQueue.Enqueue(cloudIndex);
 
         // Same end-of-round check as in UpdateClouds, since the last cloud may leave by being
         // popped rather than drifting out.
-        if (_chaosIsRunning && _poolQueue.Count == _poolSize)
+        if (_chaosIsRunning && _timerSlider.value >= 1f && _poolQueue.Count == _poolSize)
         {
             StartCoroutine(LastCloudOfChaos());
         }
@@ -641,6 +642,7 @@ public class CloudSpawner : MonoBehaviour
         _cloudNeedToChaos = 5;
         _chaosIsRunning = false;
         _chaosMultiplier = 1f;
+        _spawnCooldown = 5;
         _buttons.SetActive(true);
         yield return new WaitForSeconds(1f);
 

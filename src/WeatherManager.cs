@@ -170,8 +170,8 @@ public class WeatherManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Step 0 plays the fade-in and waits 6 seconds. Any other step sets the overlay alpha to 1 at
-    /// once. The light layer then scrolls in and the step becomes 3.
+    /// Step 0 plays the fade-in and waits 6 seconds. Any other step sets the overlay alpha to its
+    /// end value 0.1 at once. The light layer then scrolls in and the step becomes 3.
     /// </summary>
     private IEnumerator WinterIsComingAnimationSequel()
     {
@@ -185,7 +185,7 @@ public class WeatherManager : MonoBehaviour
         }
         else
         {
-            JumpIntoFreezeScreenStep(1f);
+            JumpIntoFreezeScreenStep(0.1f);
         }
         StartCoroutine(StartSnowing(-0.1f, _notMuch, _notMuchMaterial, true));
 
@@ -382,19 +382,20 @@ public class WeatherManager : MonoBehaviour
 
     private void JumpIntoFreezeScreenStep(float targetValue)
     {
+        _frozenScreen.gameObject.SetActive(true);
         _frozenScreen.color = new Color(_frozenScreen.color.r, _frozenScreen.color.g, _frozenScreen.color.b, targetValue);
     }
     /// <summary>
-    /// Snaps a layer to its end state. The layer is placed at y = +canvas height, the reverse of
-    /// where StartSnowing leaves it. Which counters are set is chosen by comparing against
-    /// _aLotMaterial. Any other material sets the light layer's values.
+    /// Snaps a layer to its end state: placed at y = -canvas height, where StartSnowing leaves it.
+    /// Which counters are set is chosen by comparing against _aLotMaterial. Any other material sets
+    /// the light layer's values.
     /// </summary>
     private void JumpIntoSnowStep(float movingSpeed, RectTransform movingObject, Material materialll, bool _isComing)
     {
         if (_isComing == true)
         {
             movingObject.gameObject.SetActive(true);
-            movingObject.anchoredPosition = new Vector2(0, _canvasHeight);
+            movingObject.anchoredPosition = new Vector2(0, -_canvasHeight);
             if (materialll == _aLotMaterial)
             {
                 _aLotSpeed = movingSpeed;
@@ -591,23 +592,24 @@ public class WeatherManager : MonoBehaviour
         _aLot.gameObject.SetActive(false);
         _notMuch.gameObject.SetActive(false);
         _frozenScreen.gameObject.SetActive(false);
+        _frozenColorImage.gameObject.SetActive(false);
+        _stormColorImage.gameObject.SetActive(false);
+        _thunder.gameObject.SetActive(false);
     }
 
     /// <summary>
-    /// Maps a saved step onto the sequence that resumes it. 1 resumes the coming stage, 2 to 6 the
-    /// winter-here stage, and 7 or 8 the gone stage. A negative value is clamped to 0, and 9 or
-    /// more starts nothing.
+    /// Maps a saved step onto the sequence that resumes it. 1 to 3 (2 is a saved 3) resume the
+    /// coming stage, 4 to 8 (7 is a saved 8) the winter-here stage. A negative value is clamped to
+    /// 0, and 9 or more starts nothing.
     /// </summary>
     public void ContinueTheWeather()
     {
         if (_weatherStep <= 0)
             _weatherStep = 0;
-        else if (_weatherStep < 2)
+        else if (_weatherStep < 4)
             WinterIsComing();
-        else if (_weatherStep < 7)
-            WinterIsHere();
         else if (_weatherStep < 9)
-            WinterGone();
+            WinterIsHere();
     }
     /// <summary>
     /// Reading this property changes state: a step of 3 or 8 is stepped back to 2 or 7 before it is

@@ -43,7 +43,7 @@ namespace Example
             Menu(canvas, ui, menu, bundles, audio, wars);
             LanguagePanel(canvas, bundles);
             Minigames(canvas, ui, jousting, blackjack);
-            DeathMenu(canvas, death);
+            DeathMenu(canvas, death, menu);
             Tutorial(canvas, tutorial, world);
             Weather(canvas, weather);
 
@@ -330,16 +330,28 @@ namespace Example
             Set(jousting, "_swordHitting", Clips("SwordHit", 2));
         }
 
-        private static void DeathMenu(RectTransform canvas, DeathMenuController death)
+        /// <summary>The death menu; its title, labels and button text are the menu's labels 20 to 23, so they follow the language.</summary>
+        private static void DeathMenu(RectTransform canvas, DeathMenuController death, MenuManager menu)
         {
             Transform panel = Img("DeathMenu", canvas, 0, 0, 1600, 900, false).transform;
             Set(death, "_deathMenu", panel);
-            Text("YearsRuledLabel", panel, -200, 200, 400, 50, "Years ruled");
             Set(death, "_yearsInPower", Text("YearsRuled", panel, 200, 200, 200, 50));
-            Text("StatesConqueredLabel", panel, -200, 120, 400, 50, "States conquered");
             Set(death, "_conqueredStates", Text("StatesConquered", panel, 200, 120, 200, 50));
-            Btn("RuleAsNewKing", panel, 0, -350, 400, 100, death.RuleAsNewKing);
+            Button button = Btn("RuleAsNewKing", panel, 0, -350, 400, 100, death.RuleAsNewKing);
             Set(death, "_ourWhiteState", new List<GameObject>());
+            RTLTextMeshPro[] labels = (RTLTextMeshPro[])Get(menu, "_textMeshProsHaveText");
+            Place(labels[20], panel, 0, 360, 1000, 80);
+            Place(labels[21], panel, -200, 200, 400, 50);
+            Place(labels[22], panel, -200, 120, 400, 50);
+            Place(labels[23], button.transform, 0, 0, 380, 90);
+        }
+
+        private static void Place(Component label, Transform parent, float x, float y, float w, float h)
+        {
+            RectTransform rt = (RectTransform)label.transform;
+            rt.SetParent(parent, false);
+            rt.sizeDelta = new Vector2(w, h);
+            rt.anchoredPosition = new Vector2(x, y);
         }
 
         private static void Tutorial(RectTransform canvas, TutorialManager tutorial, Transform world)

@@ -220,9 +220,7 @@ public class CardManager : MonoBehaviour
         _lastYearMapVisited = dcm.lastYearMapVisited;
 
         MenuManager.instance.NewCardSeen((ushort)_cardsSeenHashSet.Count);
-        // Passes the total count of the character list, not the number of characters marked as
-        // seen.
-        MenuManager.instance.NewCharacterSeen((byte)_charactersSeen.Count);
+        MenuManager.instance.NewCharacterSeen((byte)_charactersSeen.FindAll(seen => seen).Count);
 
         for (var i = 0; i < _paritesFiller.Length; ++i)
         {
@@ -519,6 +517,7 @@ public class CardManager : MonoBehaviour
                 _showCardNumbers = _nextCardResult.Item2;
 
                 _inQueueCardsList.RemoveAt(i);
+                _inQueueCardsYears.RemoveAt(i);
 
                 _numberMainCardsThisYear++;
                 ReadyForNextYear();
@@ -1134,8 +1133,16 @@ public class CardManager : MonoBehaviour
             _warFlagAnimator.gameObject.SetActive(true);
 
             // Save fresh in-progress data after each completed game year
-            GameManager.instance.SaveTheGame();
+            StartCoroutine(SaveTheYear());
         }
+    }
+
+    // The save waits until this swipe's gauge effects (0.6 s) have landed, and is taken before the
+    // tax that a restored game pays again.
+    private IEnumerator SaveTheYear()
+    {
+        yield return new WaitForSeconds(0.8f);
+        GameManager.instance.SaveTheGame();
     }
 
     public float GetArmyValue()

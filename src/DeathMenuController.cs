@@ -31,6 +31,7 @@ public class DeathMenuController : MonoBehaviour
     private CardTextData[] _cardTexts = new CardTextData[11];
     private bool _isPrepareToReturn;
     private byte _avalonCardIndex = 1;
+    private byte _quizCardIndex;
     private int _yearsOfInAvalon;
     private bool _isQuizTime;
     private byte _effectedParty;
@@ -77,7 +78,6 @@ public class DeathMenuController : MonoBehaviour
     {
         WarsManager.instance.LookCenter(true);
         _country.SetParent(_deathMenu);
-        _yearsInPower.text = CardManager.instance.GetYearInPower().ToString();
         _conqueredStates.text = WarsManager.instance.GetConqueredStates().ToString();
         WarsManager.instance.SetConqueredStatesToZero();
         _redStatesBlinking = true;
@@ -123,8 +123,8 @@ public class DeathMenuController : MonoBehaviour
 
     private IEnumerator RedStatesBlinking()
     {
-        // Twenty steps of 0.05 take green and blue from 0 to 1 and back, and alpha from 1 to 0 and
-        // back, so each half-cycle ends where it started.
+        // Twenty steps of 0.05 take green and blue from 0 to 1 and back, so the states blink from
+        // red to white and each cycle ends where it started.
         Color tempColor = new Color(0, 0.05f, 0.05f, 0);
         foreach (var redState in _redState)
         {
@@ -136,13 +136,13 @@ public class DeathMenuController : MonoBehaviour
             yield return new WaitForSeconds(0.3f);
             for (int i = 0; i < 20; i++)
             {
-                foreach (var VARIABLE in _redState) VARIABLE.color -= tempColor;
+                foreach (var VARIABLE in _redState) VARIABLE.color += tempColor;
                 yield return new WaitForSeconds(0.05f);
             }
             yield return new WaitForSeconds(0.3f);
             for (int i = 0; i < 20; i++)
             {
-                foreach (var VARIABLE in _redState) VARIABLE.color += tempColor;
+                foreach (var VARIABLE in _redState) VARIABLE.color -= tempColor;
                 yield return new WaitForSeconds(0.05f);
             }
             yield return new WaitForSeconds(0.3f);
@@ -151,6 +151,9 @@ public class DeathMenuController : MonoBehaviour
 
     public void KingComesToAvalon()
     {
+        // The reign's years are taken now, because entering the afterlife restarts them at 0.
+        _yearsInPower.text = CardManager.instance.GetYearInPower().ToString();
+        _avalonCardIndex = 1;
         _isPrepareToReturn = false;
         _yearsOfInAvalon = 0;
         _isQuizTime = true;
@@ -180,6 +183,7 @@ public class DeathMenuController : MonoBehaviour
                 CardManager.instance.ShowPartiesSlider((byte)(_effectedParty - 1), false);
             }
             CardManager.instance.SetupForBlackjack(_cardTexts[_avalonCardIndex], _cardNums[_avalonCardIndex]);
+            _quizCardIndex = _avalonCardIndex;
             _isQuizTime = false;
             CardManager.instance.AddToYear(1);
             _yearsOfInAvalon++;
@@ -191,9 +195,9 @@ public class DeathMenuController : MonoBehaviour
         }
         else if (isRight)
         {
-            // The quiz card was shown on the previous call and the index has since advanced, so it
-            // is read at index - 1. A match shows the last card and marks the end.
-            if (_cardNums[_avalonCardIndex - 1].rightEventCard == _effectedParty)
+            // The guess is checked against the quiz card shown on the previous call. A match shows
+            // the last card and marks the end.
+            if (_cardNums[_quizCardIndex].rightEventCard == _effectedParty)
             {
                 CardManager.instance.SetupForBlackjack(_cardTexts[_cardTexts.Length - 1], _cardNums[_cardTexts.Length - 1]);
                 _avalonCardIndex = (byte)(_cardNums.Length - 1);
@@ -208,7 +212,7 @@ public class DeathMenuController : MonoBehaviour
         }
         else
         {
-            if (_cardNums[_avalonCardIndex - 1].leftEventCard == _effectedParty)
+            if (_cardNums[_quizCardIndex].leftEventCard == _effectedParty)
             {
                 CardManager.instance.SetupForBlackjack(_cardTexts[_cardTexts.Length - 1], _cardNums[_cardTexts.Length - 1]);
                 _avalonCardIndex = (byte)(_cardNums.Length - 1);
@@ -220,11 +224,12 @@ public class DeathMenuController : MonoBehaviour
             }
         }
 
-        // When the index reaches the second-to-last slot, it wraps back to the first quiz card, so
-        // the quiz cycles until a match jumps to the last slot.
+        // After the last quiz card the index wraps back to the card that follows the first quiz,
+        // so a wrong guess shows that card and the last quiz is asked again until a match jumps
+        // to the last slot.
         if (_avalonCardIndex + 2 == _cardNums.Length)
         {
-            _avalonCardIndex = _numberOfAvalonTutorialCards;
+            _avalonCardIndex = (byte)(_numberOfAvalonTutorialCards + 1);
         }
         else
         {

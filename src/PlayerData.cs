@@ -173,8 +173,9 @@ public class PlayerData
             // yearInPower save as 0.
             if (CardManager.instance != null)
             {
-                year = CardManager.instance.GetYear();
-                yearInPower = CardManager.instance.GetYearInPower();
+                // The getters add one for display; the save keeps the values themselves.
+                year = CardManager.instance.GetYear() - 1;
+                yearInPower = CardManager.instance.GetYearInPower() - 1;
                 partysValue = CardManager.instance.GetPartysValue();
                 stoneOfTruth = CardManager.instance.StoneOfTruth;
                 numberOfDeaths = CardManager.instance.NumberOfDeaths;

@@ -1067,7 +1067,7 @@ public class EnemyWarCommander : MonoBehaviour{
         _stateSoldierDictionary[state] = new SoldierPackWC();
         _stateSoldierDictionary[state].image = WarsManager.instance.DequeueSoldierFromPool();
         bool areWeCling = false;
-        _stateSoldierDictionary[state].numText = _stateSoldierDictionary[state].image.transform.parent.GetComponentInChildren<TextMeshProUGUI>();
+        _stateSoldierDictionary[state].numText = _stateSoldierDictionary[state].image.transform.parent.GetComponentInChildren<TextMeshProUGUI>(true);
         _stateSoldierDictionary[state].image.transform.parent.position = new Vector3(state.transform.position.x, state.transform.position.y);
         _stateSoldierDictionary[state].countt = 0;
 

@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using System.Linq;
+using Example;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ContinueTests
+    {
+        private static readonly string[] Restored = { "BackText:", "Year:", "YearsInPower:", "Party", "MenuNumber" };
+
+        private static HashSet<string> Kept(string screen) => screen.Split('\n').Where(line => Restored.Any(line.StartsWith)).ToHashSet();
+
+        private static string Soldiers() => string.Join(";", WarsManager.instance.GetSoldierNumTOStateIDListDictionary().OrderBy(e => e.Key).Select(e => e.Key + ":" + string.Join(",", e.Value.OrderBy(id => id))));
+
+        [Fact]
+        public void PlayingTheMapAgainContinuesTheSavedYear()
+        {
+            using Play play = CardTests.NewReign();
+            EventHandler.instance.PlayEvent(12);
+            string before = CardTests.Swipe(play, "RRRRLLR");
+            Assert.Contains("Year: 108", before);
+            string soldiers = Soldiers();
+
+            play.Restart();
+            string after = play.Do("swipe up", "wait 3", "show");
+
+            Assert.Empty(Kept(before).Except(Kept(after)));
+            Assert.Equal(soldiers, Soldiers());
+            Assert.Equal(32, TutorialManager.instance.NextTutorialState);
+            Assert.Contains("frozenScreen", play.Do("show WeatherHigh"));
+            Assert.Contains("Question: A year has passed. The monks still pray", CardTests.Swipe(play, "R"));
+        }
+    }
+}

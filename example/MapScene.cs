@@ -365,7 +365,7 @@ namespace Example
             Set(death, "_conqueredStates", Text("StatesConquered", panel, 200, 120, 200, 50));
             Button button = Btn("RuleAsNewKing", panel, 0, -350, 400, 100, death.RuleAsNewKing);
             Set(death, "_ourWhiteState", new List<GameObject>());
-            RTLTextMeshPro[] labels = (RTLTextMeshPro[])Get(menu, "_textMeshProsHaveText");
+            RTLTextMeshPro[] labels = (RTLTextMeshPro[])typeof(MenuManager).GetField("_textMeshProsHaveText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu);
             Place(labels[20], panel, 0, 360, 1000, 80);
             Place(labels[21], panel, -200, 200, 400, 50);
             Place(labels[22], panel, -200, 120, 400, 50);

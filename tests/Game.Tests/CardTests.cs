@@ -9,16 +9,26 @@ namespace Game.Tests
 {
     public class CardTests
     {
-        /// <summary>A new English game on the first map, with the tutorial run to its end as a restored save does.</summary>
-        internal static Play NewReign(bool endTutorial = true)
+        private static Play NewGame()
         {
             Play play = new Play();
             play.Do("swipe up", "wait 2", "tap English", "wait 5");
-            if (endTutorial)
-            {
-                TutorialManager.instance.SetNextTutorialState(32);
-                play.Do("wait 1");
-            }
+            return play;
+        }
+
+        /// <summary>Runs the tutorial's last step, as a restored save does, and closes the map it opened.</summary>
+        private static void EndTutorial(Play play)
+        {
+            TutorialManager.instance.SetNextTutorialState(32);
+            play.Do("tap MapButton", "wait 1", "tap CardButton", "wait 1");
+        }
+
+        /// <summary>A new English game on the first map, its first two cards swiped right and the tutorial ended: the smiths' card shows.</summary>
+        internal static Play NewReign()
+        {
+            Play play = NewGame();
+            Swipe(play, "RR");
+            EndTutorial(play);
             return play;
         }
 
@@ -34,7 +44,7 @@ namespace Game.Tests
         [Fact]
         public void SwipesAndAssistButtonsPlayCardsWithFollowUpsThroughTheYears()
         {
-            using Play play = NewReign();
+            using Play play = NewGame();
             Assert.Contains("Question: Welcome, Your Majesty.", play.Do("drag 80 0", "wait 1", "show"));
             Assert.Contains("Question: Welcome, Your Majesty.", play.Do("tap RightTrigger", "wait 1", "tap RightCancel", "wait 1", "show"));
 
@@ -49,6 +59,7 @@ namespace Game.Tests
             Assert.Contains("Party2Fill: fill 0.60", screen);
             Assert.Contains("Party3Fill: fill 0.50", screen);
 
+            EndTutorial(play);
             screen = Swipe(play, "RR");
             Assert.Contains("Question: The abbey asks for a field", screen);
             Assert.Contains("Year: 107", screen);
@@ -73,7 +84,7 @@ namespace Game.Tests
         public void ALethalChoiceLeadsThroughTheAfterlifeToTheDeathMenuAndANewReign()
         {
             using Play play = NewReign();
-            string screen = Swipe(play, "RRRRRRR");
+            string screen = Swipe(play, "RRRRR");
             Assert.Contains("Question: The army grew too strong and crowned its general.", screen);
 
             screen = Swipe(play, "R");
@@ -100,28 +111,31 @@ namespace Game.Tests
         [Fact]
         public void AtTheBoundsOnlyASideWithoutFollowUpKillsAndTheTutorialOnlyResets()
         {
-            using Play play = NewReign(endTutorial: false);
+            using Play play = NewGame();
             Gauge(0, 0.04f);
             Assert.Contains("Question: Without the church's blessing", Swipe(play, "L"));
             string screen = Swipe(play, "R");
             Assert.Contains("Question: That choice would have cost you the crown!", screen);
             Assert.Contains("Party3Fill: fill 0.50", screen);
 
-            TutorialManager.instance.SetNextTutorialState(32);
-            Swipe(play, "R");
-            Gauge(2, 0.95f);
-            screen = Swipe(play, "R");
-            Assert.Contains("Question: The smiths want to be paid in advance", screen);
-            Assert.Contains("Party2Fill: fill 1.00", screen);
-            Assert.Contains("Question: The army grew too strong", Swipe(play, "L"));
+            Swipe(play, "RR");
+            EndTutorial(play);
+            Assert.Contains("Question: The abbey asks for a field", Swipe(play, "RR"));
+            Gauge(0, 0.05f);
+            screen = Swipe(play, "L");
+            Assert.Contains("Question: Bandits roam the northern road.", screen);
+            Assert.Contains("Party0Fill: fill 0.00", screen);
+            Gauge(0, 0.5f);
+            Gauge(3, 0.1f);
+            Assert.Contains("Question: The treasury was empty.", Swipe(play, "R"));
         }
 
         [Fact]
         public void TheAfterlifeQuizAsksAgainAfterWrongGuessesAndASecondDeathStartsWithTheGuide()
         {
             using Play play = NewReign();
-            Gauge(0, 0.96f);
-            Assert.Contains("Question: The church grew mightier than the crown.", Swipe(play, "R"));
+            Gauge(3, 0.03f);
+            Assert.Contains("Question: The treasury was empty.", Swipe(play, "R"));
             string screen = Swipe(play, "RRRRRRR");
             Assert.Contains("Question: Behold the army.", screen);
             Assert.Contains("Year: 108", screen);
@@ -136,8 +150,8 @@ namespace Game.Tests
 
             Assert.Contains("YearsRuled: 1", Swipe(play, "R"));
             play.Do("tap RuleAsNewKing", "wait 2");
-            Gauge(2, 0.05f);
-            Assert.Contains("Question: With no army to defend it", Swipe(play, "L"));
+            Gauge(1, 0.05f);
+            Assert.Contains("Question: The starving peasants rose up.", Swipe(play, "L"));
             Assert.Contains("Question: You have died, Your Majesty.", Swipe(play, "R"));
         }
     }

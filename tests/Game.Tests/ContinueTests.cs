@@ -18,7 +18,7 @@ namespace Game.Tests
         {
             using Play play = CardTests.NewReign();
             EventHandler.instance.PlayEvent(12);
-            string before = CardTests.Swipe(play, "RRRRLLR");
+            string before = CardTests.Swipe(play, "RRLLR");
             Assert.Contains("Year: 108", before);
             string soldiers = Soldiers();
 

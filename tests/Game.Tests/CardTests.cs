@@ -99,7 +99,7 @@ namespace Game.Tests
             Assert.Contains("YearsRuled: 2", screen);
             Assert.Contains("StatesConquered: 0", screen);
             Assert.Contains("Party2Fill: fill 0.50", screen);
-            StateButton lost = Object.FindObjectsByType<StateButton>(FindObjectsInactive.Include).Single(s => s.transform.parent.name == "OurCountry" && !s.GetComponent<Image>().color.Equals(Color.white));
+            Image lost = Assert.Single((System.Collections.Generic.List<Image>)typeof(DeathMenuController).GetField("_redState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(DeathMenuController.instance));
 
             screen = play.Do("tap RuleAsNewKing", "wait 2", "show");
             Assert.DoesNotContain("MenuText20", screen);

@@ -43,9 +43,10 @@ namespace Example
             Menu(canvas, ui, menu, bundles, audio, wars);
             LanguagePanel(canvas, bundles);
             Minigames(canvas, ui, jousting, blackjack);
-            DeathMenu(canvas, death);
+            DeathMenu(canvas, death, menu);
             Tutorial(canvas, tutorial, world);
             Weather(canvas, weather);
+            RegionBuilder();
 
             Set(bundles, "_bundleCount", 2);
             Set(bundles, "_loadingScreen", Ui("LoadingScreen", canvas, 0, 0, 1920, 1080, false));
@@ -332,40 +333,63 @@ namespace Example
 
             RectTransform field = (RectTransform)Img("JoustingField", canvas, 0, 0, 1600, 900, false).transform;
             Set(jousting, "_parentRectTransform", field);
-            RectTransform us = (RectTransform)Img("OurKnight", field, -600, -100, 160, 200).transform;
-            RectTransform enemy = (RectTransform)Img("EnemyKnight", field, 600, 100, 160, 200).transform;
+            // The riders face each other on one line (the enemy turned about y), each with its shield held high
+            // and its lance a separate object at its hip, so a raised lance reaches the other's shield.
+            RectTransform us = (RectTransform)Img("OurKnight", field, -600, -100, 160, 240).transform;
+            RectTransform enemy = (RectTransform)Img("EnemyKnight", field, 600, -100, 160, 240).transform;
+            enemy.localEulerAngles = new Vector3(0f, 180f, 0f);
             Anim(us.gameObject);
             Anim(enemy.gameObject);
             Set(jousting, "_us", us);
             Set(jousting, "_enemy", enemy);
-            RectTransform ourLance = (RectTransform)Img("OurLance", us, 60, 40, 300, 20).transform;
-            RectTransform enemyLance = (RectTransform)Img("EnemyLance", enemy, -60, -40, 300, 20).transform;
+            RectTransform ourLance = (RectTransform)Img("OurLance", field, -600, -160, 300, 20).transform;
+            RectTransform enemyLance = (RectTransform)Img("EnemyLance", field, 600, -160, 300, 20).transform;
             ourLance.pivot = new Vector2(0f, 0.5f);
-            enemyLance.pivot = new Vector2(1f, 0.5f);
+            enemyLance.pivot = new Vector2(0f, 0.5f);
+            ourLance.localEulerAngles = new Vector3(0f, 0f, 10f);
+            enemyLance.localEulerAngles = new Vector3(0f, 180f, 10f);
             Set(jousting, "_ourLance", ourLance);
             Set(jousting, "_enemyLance", enemyLance);
             Set(jousting, "_ourLancePoint", (RectTransform)Ui("OurLancePoint", ourLance, 150, 0, 10, 10).transform);
-            Set(jousting, "_enemyLancePoint", (RectTransform)Ui("EnemyLancePoint", enemyLance, -150, 0, 10, 10).transform);
-            Set(jousting, "_ourShield", (RectTransform)Img("OurShield", us, 40, 0, 60, 120).transform);
-            Set(jousting, "_enemyShield", (RectTransform)Img("EnemyShield", enemy, -40, 0, 60, 120).transform);
+            Set(jousting, "_enemyLancePoint", (RectTransform)Ui("EnemyLancePoint", enemyLance, 150, 0, 10, 10).transform);
+            Set(jousting, "_ourShield", (RectTransform)Img("OurShield", us, 40, 60, 60, 120).transform);
+            Set(jousting, "_enemyShield", (RectTransform)Img("EnemyShield", enemy, 40, 60, 60, 120).transform);
             Set(jousting, "_turnPoints", new[] { (RectTransform)Ui("TurnPoint0", field, -700, 0, 10, 10).transform, (RectTransform)Ui("TurnPoint1", field, 700, 0, 10, 10).transform });
-            Transform board = Ui("ScoreBoard", canvas, 0, 400, 900, 120, false).transform;
+            Transform board = Ui("ScoreBoard", field, 0, 350, 900, 120).transform;
             Transform scores = Ui("Scores", board, 0, 0, 900, 120).transform;
-            Set(jousting, "_scoresToggle", Enumerable.Range(0, 18).Select(i => Img("Score" + i, scores, -400 + 100 * (i % 9), i < 9 ? 30 : -30, 40, 40).gameObject.AddComponent<Toggle>()).ToArray());
+            Toggle[] toggles = new Toggle[18];
+            for (int i = 0; i < 18; i++)
+            {
+                toggles[i] = Img("Score" + i, scores, -400 + 100 * (i % 9), i < 9 ? 30 : -30, 40, 40).gameObject.AddComponent<Toggle>();
+                toggles[i].onValueChanged.AddListener(Img("Score" + i + "Mark", toggles[i].transform, 0, 0, 30, 30, false).gameObject.SetActive);
+            }
+            Set(jousting, "_scoresToggle", toggles);
             Set(jousting, "_horseGalloping", Clips("Gallop", 2));
             Set(jousting, "_swordHitting", Clips("SwordHit", 2));
         }
 
-        private static void DeathMenu(RectTransform canvas, DeathMenuController death)
+        /// <summary>The death menu; its title, labels and button text are the menu's labels 20 to 23, so they follow the language.</summary>
+        private static void DeathMenu(RectTransform canvas, DeathMenuController death, MenuManager menu)
         {
             Transform panel = Img("DeathMenu", canvas, 0, 0, 1600, 900, false).transform;
             Set(death, "_deathMenu", panel);
-            Text("YearsRuledLabel", panel, -200, 200, 400, 50, "Years ruled");
             Set(death, "_yearsInPower", Text("YearsRuled", panel, 200, 200, 200, 50));
-            Text("StatesConqueredLabel", panel, -200, 120, 400, 50, "States conquered");
             Set(death, "_conqueredStates", Text("StatesConquered", panel, 200, 120, 200, 50));
-            Btn("RuleAsNewKing", panel, 0, -350, 400, 100, death.RuleAsNewKing);
+            Button button = Btn("RuleAsNewKing", panel, 0, -350, 400, 100, death.RuleAsNewKing);
             Set(death, "_ourWhiteState", new List<GameObject>());
+            RTLTextMeshPro[] labels = (RTLTextMeshPro[])typeof(MenuManager).GetField("_textMeshProsHaveText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu);
+            Place(labels[20], panel, 0, 360, 1000, 80);
+            Place(labels[21], panel, -200, 200, 400, 50);
+            Place(labels[22], panel, -200, 120, 400, 50);
+            Place(labels[23], button.transform, 0, 0, 380, 90);
+        }
+
+        private static void Place(Component label, Transform parent, float x, float y, float w, float h)
+        {
+            RectTransform rt = (RectTransform)label.transform;
+            rt.SetParent(parent, false);
+            rt.sizeDelta = new Vector2(w, h);
+            rt.anchoredPosition = new Vector2(x, y);
         }
 
         private static void Tutorial(RectTransform canvas, TutorialManager tutorial, Transform world)
@@ -408,8 +432,11 @@ namespace Example
             Set(weather, "_canvasHighLayer", high.AddComponent<Canvas>());
             foreach ((string field, Transform parent) in new[] { ("_snowNotMuch", low.transform), ("_snowALot", high.transform), ("_rainNotMuch", low.transform), ("_rainALot", high.transform) })
             {
-                RawImage layer = Fill(field.TrimStart('_'), parent, false).AddComponent<RawImage>();
+                RawImage layer = Ui(field.TrimStart('_'), parent, 0, 0, 0, 1080, false).AddComponent<RawImage>();
                 layer.raycastTarget = false;
+                layer.rectTransform.anchorMin = new Vector2(0f, 1f);
+                layer.rectTransform.anchorMax = Vector2.one;
+                layer.rectTransform.pivot = new Vector2(0.5f, 0f);
                 Set(weather, field, (RectTransform)layer.transform);
                 layer.material = new Material(Shader.Find("UI/Weather")) { name = field.TrimStart('_') };
                 Set(weather, field + "Material", layer.material);
@@ -424,6 +451,17 @@ namespace Example
             Set(weather, "_aLotAngle", 20f);
             Set(weather, "_notMuchSpeed", 0.5f);
             Set(weather, "_notMuchAngle", 10f);
+        }
+
+        /// <summary>The editor tool that lays region art out from a JSON atlas description: its canvas, region prefab and regions JSON.</summary>
+        private static void RegionBuilder()
+        {
+            RegionFromAtlasBuilder builder = new GameObject("RegionBuilder").AddComponent<RegionFromAtlasBuilder>();
+            builder.canvasRect = Canvas("RegionCanvas");
+            Image region = Img("Region", null, 0, 0, 100, 100);
+            region.raycastTarget = false;
+            builder.regionPrefab = Engine.MakePrefab(region.gameObject);
+            builder.jsonAsset = Resources.LoadAll<TextAsset>("RegionMap")[0];
         }
 
         private static void OpenMap(bool open)
@@ -626,32 +664,40 @@ namespace Example
         private static void Clouds(Transform panel)
         {
             GameObject layer = Ui("Clouds", panel, 0, 0, 1920, 1080);
+            Canvas overMap = layer.AddComponent<Canvas>();
+            overMap.overrideSorting = true;
+            overMap.sortingOrder = 1;
             CloudSpawner spawner = layer.AddComponent<CloudSpawner>();
             RectTransform shadows = (RectTransform)Ui("CloudShadows", layer.transform, 0, 0, 1920, 1080).transform;
             RectTransform clouds = (RectTransform)Ui("CloudLayer", layer.transform, 0, 0, 1920, 1080).transform;
             Set(spawner, "_cloudParent", clouds);
             Set(spawner, "_cloudShadowParent", shadows);
             Image cloud = Img("Cloud", null, 0, 0, 240, 140);
-            cloud.gameObject.AddComponent<Cloud>();
-            Anim(cloud.gameObject);
+            Cloud tappable = cloud.gameObject.AddComponent<Cloud>();
+            tappable.image = cloud;
+            tappable.animator = Anim(cloud.gameObject);
             Set(spawner, "_cloudPrefab", Engine.MakePrefab(cloud.gameObject).GetComponent<Image>());
             Set(spawner, "_cloudShadowPrefab", Engine.MakePrefab(Img("CloudShadow", null, 0, 0, 240, 140).gameObject).GetComponent<Image>());
             Set(spawner, "_stormCloudPrefab", Engine.MakePrefab(Img("StormCloud", null, 0, 0, 240, 140).gameObject).GetComponent<Image>());
             Set(spawner, "_cloudSprites", Enumerable.Range(0, 3).Select(i => Sprite("Cloud" + i)).ToArray());
             Set(spawner, "_cloudSpritesShadows", Enumerable.Range(0, 3).Select(i => Sprite("CloudShadow" + i)).ToArray());
-            Set(spawner, "_poolSize", 20);
-            Transform data = Ui("ChaosData", layer.transform, 0, 400, 800, 200).transform;
+            Set(spawner, "_poolSize", 40);
+            Transform data = Ui("ChaosData", layer.transform, 0, 400, 800, 200, false).transform;
+            Set(spawner, "_chaosDataParentAnimator", Anim(data.gameObject));
             Set(spawner, "_scoreNumText", Text("CloudScoreNum", data, 200, 0, 100, 50));
-            Set(spawner, "_scoreText", Text("CloudScore", data, 0, 0, 300, 50));
+            Set(spawner, "_scoreText", Text("CloudScore", data, 0, 0, 300, 50, "Score"));
             Slider timer = Ui("CloudTimer", data, 0, -50, 600, 20).AddComponent<Slider>();
             Anim(timer.gameObject);
             Set(spawner, "_timerSlider", timer);
             Set(spawner, "_scoreSlider", Ui("CloudScoreSlider", data, 0, -80, 600, 20).AddComponent<Slider>());
-            Set(spawner, "_buttons", Ui("CloudButtons", layer.transform, 0, 0, 10, 10));
-            Set(spawner, "_chaosDataParentAnimator", Anim(Ui("ChaosDataPanel", layer.transform, 0, 300, 800, 200, false)));
+            Set(spawner, "_buttons", panel.Find("MapButtons").gameObject);
             Transform counter = Ui("CloudCounter", layer.transform, 0, 480, 400, 60).transform;
-            Set(spawner, "_cloudCounter", Images("CloudCounter", counter, 5, -160, 0, 80, 0, 50, 50));
+            Image[] icons = Images("CloudCounter", counter, 5, -160, 0, 80, 0, 50, 50);
+            foreach (Image icon in icons) icon.color = new Color(0f, 0f, 0f, 0.3f);
+            Set(spawner, "_cloudCounter", icons);
             Set(spawner, "_popSFX", Clips("Pop", 3));
+            Set(spawner, "_dogCryingSFX", new AudioClip { name = "DogCrying" });
+            Set(spawner, "_stampedeSFX", new AudioClip { name = "Stampede" });
         }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         [SerializeField] private float _volume = 1f;
         [SerializeField] private float _pitch = 1f;
         [SerializeField] private bool _loop;
-        [SerializeField] private AudioMixerGroup _outputAudioMixerGroup;
 
         [System.NonSerialized] private bool _playing;
         [System.NonSerialized] private double _endTime;
@@ -26,7 +25,6 @@ namespace UnityEngine
         public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
         public float pitch { get => _pitch; set => _pitch = value; }
         public bool loop { get => _loop; set => _loop = value; }
-        public AudioMixerGroup outputAudioMixerGroup { get => _outputAudioMixerGroup; set => _outputAudioMixerGroup = value; }
 
         public bool isPlaying
         {
@@ -101,10 +99,5 @@ namespace UnityEngine.Audio
         {
             return _floats.TryGetValue(name, out value);
         }
-    }
-
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer { get; set; }
     }
 }

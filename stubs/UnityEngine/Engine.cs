@@ -357,7 +357,6 @@ namespace UnityEngine
         public static float realtimeSinceStartup => (float)_startup.Elapsed.TotalSeconds;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         private static readonly Stopwatch _startup = Stopwatch.StartNew();
 
         internal static void Advance()

@@ -27,11 +27,6 @@ namespace UnityEngine.Events
             Calls.RemoveAll(c => c.Equals(call));
         }
 
-        public void RemoveAllListeners()
-        {
-            Calls.Clear();
-        }
-
         // Listeners added or removed during an Invoke take effect from the next Invoke.
         protected Delegate[] Snapshot()
         {

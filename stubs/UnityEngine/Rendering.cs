@@ -162,11 +162,6 @@ namespace UnityEngine
         {
             _globalFloats[nameID] = value;
         }
-
-        public static float GetGlobalFloat(int nameID)
-        {
-            return _globalFloats.TryGetValue(nameID, out float value) ? value : 0f;
-        }
     }
 
     public class Material : Object
@@ -214,7 +209,6 @@ namespace UnityEngine
         public Vector4 GetVector(int nameID) => _vectors.TryGetValue(nameID, out Vector4 value) ? value : default;
 
         public void SetTexture(int nameID, Texture value) => _textures[nameID] = value;
-        public Texture GetTexture(int nameID) => _textures.TryGetValue(nameID, out Texture value) ? value : null;
     }
 
     public static class Graphics

@@ -37,12 +37,6 @@ namespace TMPro
             set => _font = value;
         }
 
-        public float fontSize
-        {
-            get => _fontSize;
-            set => _fontSize = value;
-        }
-
         public TextAlignmentOptions alignment
         {
             get => _alignment;
@@ -74,76 +68,5 @@ namespace TMPro
 
     public class TMP_Dropdown : Selectable
     {
-        [Serializable]
-        public class OptionData
-        {
-            [SerializeField] private string _text;
-
-            public OptionData()
-            {
-            }
-
-            public OptionData(string text)
-            {
-                _text = text;
-            }
-
-            public string text
-            {
-                get => _text;
-                set => _text = value;
-            }
-        }
-
-        [Serializable]
-        public class DropdownEvent : UnityEvent<int>
-        {
-        }
-
-        [SerializeField] private TMP_Text _captionText;
-        [SerializeField] private List<OptionData> _options = new List<OptionData>();
-        [SerializeField] private int _value;
-        [SerializeField] private DropdownEvent _onValueChanged = new DropdownEvent();
-
-        public TMP_Text captionText
-        {
-            get => _captionText;
-            set => _captionText = value;
-        }
-
-        public List<OptionData> options
-        {
-            get => _options;
-            set => _options = value;
-        }
-
-        public DropdownEvent onValueChanged
-        {
-            get => _onValueChanged;
-            set => _onValueChanged = value;
-        }
-
-        public int value
-        {
-            get => _value;
-            set
-            {
-                if (value == _value || _options.Count == 0)
-                {
-                    return;
-                }
-                _value = Mathf.Clamp(value, 0, _options.Count - 1);
-                RefreshShownValue();
-                _onValueChanged.Invoke(_value);
-            }
-        }
-
-        public void RefreshShownValue()
-        {
-            if (_captionText != null && _value >= 0 && _value < _options.Count)
-            {
-                _captionText.text = _options[_value].text;
-            }
-        }
     }
 }

@@ -66,10 +66,6 @@ namespace UnityEngine
             _parent.children.Insert(Mathf.Clamp(index, 0, _parent.children.Count), this);
         }
 
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
         public Transform Find(string n)
         {
             Transform current = this;
@@ -79,15 +75,6 @@ namespace UnityEngine
                 if (current == null) return null;
             }
             return current;
-        }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t._parent)
-            {
-                if (t == p) return true;
-            }
-            return false;
         }
 
         public Vector3 TransformPoint(Vector3 p)
@@ -223,15 +210,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Rect r = ParentRect;
-            Vector2 s = sizeDelta;
-            if (axis == Axis.Horizontal) s.x = size - r.width * (anchorMax.x - anchorMin.x);
-            else s.y = size - r.height * (anchorMax.y - anchorMin.y);
-            sizeDelta = s;
-        }
-
         public void GetLocalCorners(Vector3[] corners)
         {
             Rect r = rect;
@@ -246,7 +224,5 @@ namespace UnityEngine
             GetLocalCorners(corners);
             for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
         }
-
-        public enum Axis { Horizontal, Vertical }
     }
 }

@@ -8,14 +8,6 @@ namespace Game.Tests
 {
     public class BlackjackTests
     {
-        private static Play AfterTutorial()
-        {
-            Play play = new Play();
-            play.Do("swipe up", "wait 2", "tap English", "wait 5");
-            TutorialManager.instance.SetNextTutorialState(32);
-            return play;
-        }
-
         private static string BackText(Play play) =>
             play.Do("show").Split('\n').First(l => l.StartsWith("BackText: ")).Substring(10);
 
@@ -37,7 +29,7 @@ namespace Game.Tests
         [Fact]
         public void TheButtonBringsTheTableAndAStandSettlesTheStake()
         {
-            using Play play = AfterTutorial();
+            using Play play = Play.AfterTutorial();
             Assert.Contains("A travelling gambler", play.Do("tap BlackjackButton", "wait 1", "swipe right", "show"));
             play.Do("swipe right", "swipe right", "swipe right");
             Assert.Equal("The stake is 12 from the treasury. Shall I deal?", BackText(play));
@@ -63,7 +55,7 @@ namespace Game.Tests
         [Fact]
         public void RoundsFollowTheCardValuesTheDealerRuleAndPayTheStake()
         {
-            using Play play = AfterTutorial();
+            using Play play = Play.AfterTutorial();
             UnityEngine.Random.InitState(7);
             play.Do("tap BlackjackButton", "wait 1", "swipe right", "swipe right", "swipe right", "swipe right");
             string seen = "";
@@ -118,7 +110,7 @@ namespace Game.Tests
         [Fact]
         public void TooLittleMoneyShowsTheRefusalAndPlayGoesOn()
         {
-            using Play play = AfterTutorial();
+            using Play play = Play.AfterTutorial();
             CardManager.instance.AddToParty(3, -0.55f);
             play.Do("wait 2", "tap BlackjackButton", "wait 1", "swipe right", "swipe right");
 

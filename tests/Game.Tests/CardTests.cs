@@ -9,26 +9,12 @@ namespace Game.Tests
 {
     public class CardTests
     {
-        private static Play NewGame()
-        {
-            Play play = new Play();
-            play.Do("swipe up", "wait 2", "tap English", "wait 5");
-            return play;
-        }
-
-        /// <summary>Runs the tutorial's last step, as a restored save does, and closes the map it opened.</summary>
-        private static void EndTutorial(Play play)
-        {
-            TutorialManager.instance.SetNextTutorialState(32);
-            play.Do("tap MapButton", "wait 1", "tap CardButton", "wait 1");
-        }
-
         /// <summary>A new English game on the first map, its first two cards swiped right and the tutorial ended: the smiths' card shows.</summary>
         internal static Play NewReign()
         {
-            Play play = NewGame();
+            Play play = Play.NewGame();
             Swipe(play, "RR");
-            EndTutorial(play);
+            TutorialTests.EndStartedTutorial(play);
             return play;
         }
 
@@ -44,7 +30,7 @@ namespace Game.Tests
         [Fact]
         public void SwipesAndAssistButtonsPlayCardsWithFollowUpsThroughTheYears()
         {
-            using Play play = NewGame();
+            using Play play = Play.NewGame();
             Assert.Contains("Question: Welcome, Your Majesty.", play.Do("drag 80 0", "wait 1", "show"));
             Assert.Contains("Question: Welcome, Your Majesty.", play.Do("tap RightTrigger", "wait 1", "tap RightCancel", "wait 1", "show"));
 
@@ -59,7 +45,7 @@ namespace Game.Tests
             Assert.Contains("Party2Fill: fill 0.60", screen);
             Assert.Contains("Party3Fill: fill 0.50", screen);
 
-            EndTutorial(play);
+            TutorialTests.EndStartedTutorial(play);
             screen = Swipe(play, "RR");
             Assert.Contains("Question: The abbey asks for a field", screen);
             Assert.Contains("Year: 107", screen);
@@ -111,7 +97,7 @@ namespace Game.Tests
         [Fact]
         public void AtTheBoundsOnlyASideWithoutFollowUpKillsAndTheTutorialOnlyResets()
         {
-            using Play play = NewGame();
+            using Play play = Play.NewGame();
             Gauge(0, 0.04f);
             Assert.Contains("Question: Without the church's blessing", Swipe(play, "L"));
             string screen = Swipe(play, "R");
@@ -119,7 +105,7 @@ namespace Game.Tests
             Assert.Contains("Party3Fill: fill 0.50", screen);
 
             Swipe(play, "RR");
-            EndTutorial(play);
+            TutorialTests.EndStartedTutorial(play);
             Assert.Contains("Question: The abbey asks for a field", Swipe(play, "RR"));
             Gauge(0, 0.05f);
             screen = Swipe(play, "L");

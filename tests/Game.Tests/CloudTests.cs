@@ -12,9 +12,7 @@ namespace Game.Tests
         /// <summary>A new game past the tutorial (as a restored save sets it) with the map open.</summary>
         private static Play MapAfterTutorial()
         {
-            Play play = new Play();
-            play.Do("swipe up", "wait 2", "tap English", "wait 5");
-            TutorialManager.instance.SetNextTutorialState(32);
+            Play play = Play.AfterTutorial();
             play.Do("tap MapButton", "wait 1");
             return play;
         }

@@ -10,14 +10,6 @@ namespace Game.Tests
 {
     public class JoustingTests
     {
-        private static Play AfterTutorial()
-        {
-            Play play = new Play();
-            play.Do("swipe up", "wait 2", "tap English", "wait 5");
-            TutorialManager.instance.SetNextTutorialState(32);
-            return play;
-        }
-
         private static RectTransform Part(string name) =>
             UnityEngine.Object.FindObjectsByType<RectTransform>(FindObjectsInactive.Include).First(t => t.name == name);
 
@@ -35,7 +27,7 @@ namespace Game.Tests
         [Fact]
         public void TheButtonBringsTheJoustTapsRaiseTheLanceAndTheResultMovesTheArmy()
         {
-            using Play play = AfterTutorial();
+            using Play play = Play.AfterTutorial();
             play.Do("tap JoustingButton", "wait 1", "swipe right");
             Assert.StartsWith("Sir Lancelot challenges you", Question(play));
             play.Do("swipe right", "swipe left");
@@ -62,7 +54,7 @@ namespace Game.Tests
         [Fact]
         public void EachShieldBandScoresOncePerPassAndAWinRaisesTheArmy()
         {
-            using Play play = AfterTutorial();
+            using Play play = Play.AfterTutorial();
             Ride(play);
             // Without taps our lance rests at 2 degrees, its point 49.5 below the riders' centres; the
             // enemy's shield is set 0, 24 and 48 above that point for the three passes: 3, 2 and 1 points.
@@ -89,7 +81,7 @@ namespace Game.Tests
         [Fact]
         public void ADrawLeavesTheArmyAndALossThroughTheGuideLowersIt()
         {
-            using Play play = AfterTutorial();
+            using Play play = Play.AfterTutorial();
             Ride(play);
             Part("OurShield").anchoredPosition = new Vector2(40f, 2000f);
             Part("EnemyShield").anchoredPosition = new Vector2(40f, 2000f);
@@ -119,7 +111,7 @@ namespace Game.Tests
         [Fact]
         public void AWeakArmyIsRefused()
         {
-            using Play play = AfterTutorial();
+            using Play play = Play.AfterTutorial();
             CardManager.instance.AddToParty(2, -0.47f);
             play.Do("wait 2");
             Ride(play);

@@ -15,6 +15,22 @@ namespace Game.Tests
             Host = new Host(Folder, paceToWallClock);
         }
 
+        /// <summary>A new English game on the first map, as J2 starts it.</summary>
+        public static Play NewGame()
+        {
+            Play play = new Play();
+            play.Do("swipe up", "wait 2", "tap English", "wait 5");
+            return play;
+        }
+
+        /// <summary>A new game whose tutorial is over, as a restored save resumes it (SetNextTutorialState(32) runs the last step).</summary>
+        public static Play AfterTutorial()
+        {
+            Play play = NewGame();
+            TutorialManager.instance.SetNextTutorialState(32);
+            return play;
+        }
+
         public string Do(params string[] commands)
         {
             string output = "";

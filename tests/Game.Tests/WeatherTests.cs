@@ -6,13 +6,6 @@ namespace Game.Tests
 {
     public class WeatherTests
     {
-        private static Play NewGame()
-        {
-            Play play = new Play();
-            play.Do("swipe up", "wait 2", "tap English", "wait 5");
-            return play;
-        }
-
         /// <summary>Moves the deal on to the root card whose answers carry the event, as a game saved just before it resumes there.</summary>
         private static void DealNext(int weatherEvent)
         {
@@ -43,7 +36,7 @@ namespace Game.Tests
         [Fact]
         public void WinterWarningThenWinterShowTheirLayersAndASavedGameContinuesThem()
         {
-            using Play play = NewGame();
+            using Play play = Play.NewGame();
             DealNext(12);
             Assert.Contains("A hard winter is coming.", play.Do("swipe right", "show"));
 
@@ -64,7 +57,7 @@ namespace Game.Tests
         [Fact]
         public void ARestoredWinterHidesInTheAfterlifeReturnsAfterItAndWintersEndTakesItAway()
         {
-            using Play play = NewGame();
+            using Play play = Play.NewGame();
             WeatherManager.instance.SetWeatherState(7);
             string restored = play.Do("wait 1", "show WeatherHigh");
             Assert.InRange(Edge(restored, "snowALot") ?? 999, -5, 0);
@@ -88,7 +81,7 @@ namespace Game.Tests
         [Fact]
         public void RainWarningBringsTheLightRainAndTheRainTheHeavyRainAndStormColour()
         {
-            using Play play = NewGame();
+            using Play play = Play.NewGame();
             DealNext(15);
             play.Do("swipe right");
             Assert.Contains("warn of a great storm", play.Do("show"));

@@ -63,7 +63,6 @@ namespace UnityEngine
             Engine.AddRoot(go);
             go.SetActive(source.activeSelf);
             go.tag = source.tag;
-            go.layer = source.layer;
             map[source] = go;
             map[source.transform] = go.transform;
             CopyTransform(source.transform, go.transform);

@@ -166,8 +166,6 @@ namespace UnityEngine
             keptRoots.Add(root);
         }
 
-        internal static Scene SceneOf(GameObject go) => keptRoots.Contains(go.transform.root.gameObject) ? new Scene(-1, "DontDestroyOnLoad") : activeScene.AsScene();
-
         internal static void ComponentAdded(Component c)
         {
             if (loading > 0 || !c.gameObject.activeInHierarchy) return;
@@ -354,10 +352,8 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => (float)_startup.Elapsed.TotalSeconds;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        private static readonly Stopwatch _startup = Stopwatch.StartNew();
 
         internal static void Advance()
         {

@@ -254,7 +254,7 @@ namespace UnityEngine
             {
                 foreach (Camera camera in FindObjectsByType<Camera>(FindObjectsSortMode.None))
                 {
-                    if (camera.isActiveAndEnabled && camera.CompareTag("MainCamera"))
+                    if (camera.isActiveAndEnabled && camera.gameObject.CompareTag("MainCamera"))
                     {
                         return camera;
                     }

@@ -76,8 +76,6 @@ namespace UnityEngine.EventSystems
     {
         private static readonly List<EventSystem> _systems = new List<EventSystem>();
 
-        [SerializeField] private int _pixelDragThreshold = 10;
-
         public static EventSystem current
         {
             get
@@ -92,11 +90,7 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public int pixelDragThreshold
-        {
-            get => _pixelDragThreshold;
-            set => _pixelDragThreshold = value;
-        }
+        public int pixelDragThreshold { get; set; } = 10;
 
         private void OnEnable()
         {

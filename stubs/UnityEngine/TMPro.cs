@@ -21,9 +21,7 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] private string _text = "";
-        [SerializeField] private TMP_FontAsset _font;
         [SerializeField] private float _fontSize = 36f;
-        [SerializeField] private TextAlignmentOptions _alignment = TextAlignmentOptions.TopLeft;
 
         public virtual string text
         {
@@ -31,17 +29,9 @@ namespace TMPro
             set => _text = value;
         }
 
-        public TMP_FontAsset font
-        {
-            get => _font;
-            set => _font = value;
-        }
+        public TMP_FontAsset font { get; set; }
 
-        public TextAlignmentOptions alignment
-        {
-            get => _alignment;
-            set => _alignment = value;
-        }
+        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
 
         // No glyph metrics: each character of the longest line is half the font size wide.
         public float preferredWidth

@@ -109,7 +109,7 @@ namespace Example
         private static PointerEventData Pointer(GameObject go)
         {
             Vector2 point = ScreenPoint(go);
-            return new PointerEventData(EventSystem.current) { position = point, pressPosition = point };
+            return new PointerEventData(EventSystem.current) { position = point };
         }
 
         private static void Drag(Vector2 delta)
@@ -136,7 +136,7 @@ namespace Example
         /// <summary>A tap at a screen point lands on the topmost raycast target there, as a finger's does.</summary>
         private static void TapAt(Vector2 point)
         {
-            PointerEventData data = new PointerEventData(EventSystem.current) { position = point, pressPosition = point };
+            PointerEventData data = new PointerEventData(EventSystem.current) { position = point };
             List<RaycastResult> hits = new List<RaycastResult>();
             EventSystem.current.RaycastAll(data, hits);
             Tap(hits.Count > 0 ? hits[0].gameObject : null, data);
@@ -175,7 +175,7 @@ namespace Example
 
         private static void ContextMenu(string objectName, string method)
         {
-            GameObject go = Object.FindObjectsByType<Transform>(FindObjectsInactive.Include).Select(t => t.gameObject).First(g => g.name == objectName);
+            GameObject go = Object.FindObjectsByType<Transform>(FindObjectsInactive.Include).Select(t => t.gameObject).FirstOrDefault(g => g.name == objectName) ?? throw new ArgumentException("no object named " + objectName);
             foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
             {
                 MethodInfo m = behaviour.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);

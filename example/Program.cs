@@ -14,8 +14,15 @@ namespace Example
             while ((line = Console.ReadLine()) != null)
             {
                 if (line.Trim() == "quit") break;
-                string output = host.Do(line);
-                if (output.Length > 0) Console.Write(output);
+                try
+                {
+                    string output = host.Do(line);
+                    if (output.Length > 0) Console.Write(output);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.Message);
+                }
             }
         }
     }

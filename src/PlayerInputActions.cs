@@ -1,8 +1,7 @@
-using System;
 using UnityEngine.InputSystem;
 
 // The Input System's generated wrapper for the project's "Player" actions, built in code.
-public class PlayerInputActions : IDisposable
+public class PlayerInputActions
 {
     private readonly InputActionMap _player;
     private readonly InputAction _playerFingerMovement;
@@ -28,11 +27,6 @@ public class PlayerInputActions : IDisposable
         _playerSecondFingerPressed = _player.FindAction("SecondFingerPressed", throwIfNotFound: true);
         _playerScrollWheel = _player.FindAction("ScrollWheel", throwIfNotFound: true);
         _playerMenuButtonESC = _player.FindAction("MenuButtonESC", throwIfNotFound: true);
-    }
-
-    public void Dispose()
-    {
-        _player.Dispose();
     }
 
     public void Enable()

@@ -1,5 +1,4 @@
-// Stand-in for Unity's Animator: keeps its parameters and the state last played; no clips run.
-using System.Collections.Generic;
+// Stand-in for Unity's Animator: keeps the state last played; no clips run, so parameters and triggers change nothing.
 
 namespace UnityEngine
 {
@@ -17,10 +16,7 @@ namespace UnityEngine
     {
         private static uint[] _crcTable;
 
-        [System.NonSerialized] private readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
         [System.NonSerialized] private string _stateName;
-
-        public float speed { get; set; } = 1f;
 
         public static int StringToHash(string name)
         {
@@ -46,16 +42,9 @@ namespace UnityEngine
             return (int)(crc ^ 0xFFFFFFFFu);
         }
 
-        public void SetBool(string name, bool value) => _bools[StringToHash(name)] = value;
-        public void SetBool(int id, bool value) => _bools[id] = value;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
-        public bool GetBool(int id) => _bools.TryGetValue(id, out bool value) && value;
-
-        // A trigger stays set (GetBool reads it) until reset, since no transition consumes it.
-        public void SetTrigger(string name) => SetBool(name, true);
-        public void SetTrigger(int id) => SetBool(id, true);
-        public void ResetTrigger(string name) => SetBool(name, false);
-        public void ResetTrigger(int id) => SetBool(id, false);
+        public void SetBool(string name, bool value) { }
+        public void SetTrigger(string name) { }
+        public void SetTrigger(int id) { }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {

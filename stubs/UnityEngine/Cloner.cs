@@ -12,7 +12,7 @@ namespace UnityEngine
         private const BindingFlags FieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         private static readonly Assembly EngineAssembly = typeof(Object).Assembly;
 
-        internal static T Instantiate<T>(T original, Transform parent, bool worldSpace, (Vector3 position, Quaternion rotation)? pose) where T : Object
+        internal static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             if (original is null) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is ScriptableObject so)
@@ -36,12 +36,7 @@ namespace UnityEngine
                         if (pair.Key is Component c && c is not Transform) CopyFields(c, (Component)pair.Value, map, c.GetType().Assembly == EngineAssembly);
                     }
                     clone.name = source.name + "(Clone)";
-                    if (parent != null) clone.transform.SetParent(parent, worldSpace);
-                    if (pose.HasValue)
-                    {
-                        clone.transform.position = pose.Value.position;
-                        clone.transform.rotation = pose.Value.rotation;
-                    }
+                    if (parent != null) clone.transform.SetParent(parent, false);
                 }
                 finally
                 {

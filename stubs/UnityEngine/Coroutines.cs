@@ -16,38 +16,12 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) => _predicate = predicate;
-        public override bool keepWaiting => !_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) => _predicate = predicate;
-        public override bool keepWaiting => _predicate();
-    }
-
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get; internal set; } = true;
-        public float progress => isDone ? 1f : 0f;
-    }
+    // Loads here finish at once, so a yielded operation is done.
+    public class AsyncOperation : YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingOn;
         internal float resumeAt;
@@ -61,7 +35,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            Coroutine c = new Coroutine { owner = owner, root = routine };
+            Coroutine c = new Coroutine { owner = owner };
             c.stack.Push(routine);
             _running.Add(c);
             Advance(c);
@@ -71,11 +45,6 @@ namespace UnityEngine
         internal static void Stop(MonoBehaviour owner, Coroutine c)
         {
             if (c != null && c.owner == owner) Finish(c);
-        }
-
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in _running.Where(c => c.owner == owner && c.root == routine).ToList()) Finish(c);
         }
 
         internal static void StopAll(MonoBehaviour owner)
@@ -107,12 +76,8 @@ namespace UnityEngine
             {
                 case WaitForSeconds _:
                     return Time.time >= c.resumeAt;
-                case CustomYieldInstruction custom:
-                    return !custom.keepWaiting;
                 case Coroutine other:
                     return other.done;
-                case AsyncOperation op:
-                    return op.isDone;
                 default:
                     return true;
             }
@@ -149,10 +114,6 @@ namespace UnityEngine
                     case WaitForSeconds wait:
                         c.resumeAt = Time.time + wait.seconds;
                         c.waitingOn = wait;
-                        return;
-                    case CustomYieldInstruction custom:
-                        if (!custom.keepWaiting) continue;
-                        c.waitingOn = custom;
                         return;
                     case Coroutine other:
                         if (other.done) continue;

@@ -18,7 +18,7 @@ namespace UnityEngine
         private static readonly Stopwatch _clock = Stopwatch.StartNew();
         private static double _nextFrameAt;
         internal static readonly List<GameObject> keptRoots = new List<GameObject>();
-        internal static SceneData activeScene = new SceneData(-1, "");
+        internal static SceneData activeScene = new SceneData("");
         internal static int loading;
 
         /// <summary>Host setting: frames wait for the wall clock (60 a second) so game time and real time agree.</summary>
@@ -87,7 +87,7 @@ namespace UnityEngine
         {
             foreach (GameObject root in activeScene.roots.Concat(keptRoots).ToList()) DestroyNow(root);
             keptRoots.Clear();
-            activeScene = new SceneData(-1, "");
+            activeScene = new SceneData("");
             _destroyQueue.Clear();
             Coroutines.Clear();
             SceneManager.Reset();
@@ -291,18 +291,16 @@ namespace UnityEngine
 
         internal sealed class SceneData
         {
-            public readonly int buildIndex;
             public readonly string name;
             public readonly List<GameObject> roots = new List<GameObject>();
             public readonly List<GameObject> prefabs = new List<GameObject>();
 
-            public SceneData(int buildIndex, string name)
+            public SceneData(string name)
             {
-                this.buildIndex = buildIndex;
                 this.name = name;
             }
 
-            public Scene AsScene() => new Scene(buildIndex, name);
+            public Scene AsScene() => new Scene(name);
         }
     }
 

@@ -38,10 +38,7 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem)
         {
-            this.eventSystem = eventSystem;
         }
-
-        public EventSystem eventSystem { get; }
     }
 
     public class PointerEventData : BaseEventData
@@ -58,18 +55,12 @@ namespace UnityEngine.EventSystems
         }
 
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public InputButton button { get; set; }
+        public InputButton button { get; }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public int index;
-        public int depth;
-        public int sortingOrder;
-        public Vector2 screenPosition;
     }
 
     public class EventSystem : MonoBehaviour
@@ -83,14 +74,9 @@ namespace UnityEngine.EventSystems
                 _systems.RemoveAll(system => system == null);
                 return _systems.Count > 0 ? _systems[0] : null;
             }
-            set
-            {
-                _systems.Remove(value);
-                _systems.Insert(0, value);
-            }
         }
 
-        public int pixelDragThreshold { get; set; } = 10;
+        public int pixelDragThreshold { get; } = 10;
 
         private void OnEnable()
         {
@@ -127,14 +113,7 @@ namespace UnityEngine.EventSystems
             hits.Sort((a, b) => a.order != b.order ? b.order.CompareTo(a.order) : b.depth.CompareTo(a.depth));
             for (int i = 0; i < hits.Count; i++)
             {
-                raycastResults.Add(new RaycastResult
-                {
-                    gameObject = hits[i].graphic.gameObject,
-                    index = i,
-                    depth = hits[i].depth,
-                    sortingOrder = hits[i].order,
-                    screenPosition = eventData.position
-                });
+                raycastResults.Add(new RaycastResult { gameObject = hits[i].graphic.gameObject });
             }
         }
 
@@ -217,23 +196,6 @@ namespace UnityEngine.EventSystems
                 }
             }
             return null;
-        }
-
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-            {
-                if (CanHandleEvent<T>(t.gameObject))
-                {
-                    return t.gameObject;
-                }
-            }
-            return null;
-        }
-
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
-        {
-            return GetHandlers<T>(go).Count > 0;
         }
 
         private static List<T> GetHandlers<T>(GameObject go) where T : IEventSystemHandler

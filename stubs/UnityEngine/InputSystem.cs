@@ -31,10 +31,6 @@ namespace UnityEngine.InputSystem
                 _action = action;
             }
 
-            public InputAction action => _action;
-
-            public InputActionPhase phase => _action != null ? _action.phase : InputActionPhase.Disabled;
-
             public TValue ReadValue<TValue>() where TValue : struct
             {
                 return _action != null ? _action.ReadValue<TValue>() : default;
@@ -167,7 +163,7 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    public class InputActionMap : IDisposable
+    public class InputActionMap
     {
         private readonly List<InputAction> _actions = new List<InputAction>();
 
@@ -177,8 +173,6 @@ namespace UnityEngine.InputSystem
         }
 
         public string name { get; }
-        public bool enabled { get; private set; }
-        public IReadOnlyList<InputAction> actions => _actions;
 
         internal void Add(InputAction action)
         {
@@ -203,7 +197,6 @@ namespace UnityEngine.InputSystem
 
         public void Enable()
         {
-            enabled = true;
             foreach (InputAction action in _actions)
             {
                 action.Enable();
@@ -212,16 +205,10 @@ namespace UnityEngine.InputSystem
 
         public void Disable()
         {
-            enabled = false;
             foreach (InputAction action in _actions)
             {
                 action.Disable();
             }
-        }
-
-        public void Dispose()
-        {
-            Disable();
         }
     }
 
@@ -263,7 +250,6 @@ namespace UnityEngine.InputSystem
         public static Mouse current { get; } = new Mouse();
 
         public Vector2Control position { get; } = new Vector2Control(InputHost.PointerPosition);
-        public Vector2Control scroll { get; } = new Vector2Control(InputHost.MouseScroll);
     }
 
     // Host-facing device driver (stand-in only). Each change raises the events of every enabled

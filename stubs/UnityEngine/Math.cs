@@ -68,9 +68,6 @@ namespace UnityEngine
         public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
 
-        public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-5f * 1e-5f;
-        public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
-
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
         public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0f, 0f);
@@ -139,7 +136,6 @@ namespace UnityEngine
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
@@ -491,31 +487,19 @@ namespace UnityEngine
         {
         }
 
-        public float x { get => _x; set => _x = value; }
-        public float y { get => _y; set => _y = value; }
-        public float width { get => _width; set => _width = value; }
-        public float height { get => _height; set => _height = value; }
+        public float x => _x;
+        public float y => _y;
+        public float width => _width;
+        public float height => _height;
 
         [JsonIgnore]
-        public Vector2 position
-        {
-            get => new Vector2(_x, _y);
-            set { _x = value.x; _y = value.y; }
-        }
+        public Vector2 position => new Vector2(_x, _y);
 
         [JsonIgnore]
-        public Vector2 size
-        {
-            get => new Vector2(_width, _height);
-            set { _width = value.x; _height = value.y; }
-        }
+        public Vector2 size => new Vector2(_width, _height);
 
         [JsonIgnore]
-        public Vector2 center
-        {
-            get => new Vector2(_x + _width / 2f, _y + _height / 2f);
-            set { _x = value.x - _width / 2f; _y = value.y - _height / 2f; }
-        }
+        public Vector2 center => new Vector2(_x + _width / 2f, _y + _height / 2f);
 
         [JsonIgnore]
         public float xMin => _x;
@@ -525,15 +509,9 @@ namespace UnityEngine
         public float xMax => _x + _width;
         [JsonIgnore]
         public float yMax => _y + _height;
-        [JsonIgnore]
-        public Vector2 min => new Vector2(xMin, yMin);
-        [JsonIgnore]
-        public Vector2 max => new Vector2(xMax, yMax);
 
         public bool Contains(Vector2 point) =>
             point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-
-        public bool Contains(Vector3 point) => Contains((Vector2)point);
 
         public override string ToString() =>
             string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", _x, _y, _width, _height);
@@ -550,15 +528,11 @@ namespace UnityEngine
             _extents = size * 0.5f;
         }
 
-        public Vector3 center { get => _center; set => _center = value; }
-        public Vector3 extents { get => _extents; set => _extents = value; }
+        public Vector3 center => _center;
+        public Vector3 extents => _extents;
 
         [JsonIgnore]
-        public Vector3 size
-        {
-            get => _extents * 2f;
-            set => _extents = value * 0.5f;
-        }
+        public Vector3 size => _extents * 2f;
 
         [JsonIgnore]
         public Vector3 min => _center - _extents;

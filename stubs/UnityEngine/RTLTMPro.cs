@@ -5,12 +5,6 @@ namespace RTLTMPro
 {
     public class RTLTextMeshPro : TextMeshProUGUI
     {
-        [UnityEngine.SerializeField] private bool _forceFix;
-
-        public bool ForceFix
-        {
-            get => _forceFix;
-            set => _forceFix = value;
-        }
+        public bool ForceFix { get; set; }
     }
 }

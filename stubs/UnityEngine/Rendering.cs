@@ -1,4 +1,4 @@
-// Stand-in for Unity's renderer types: textures, sprites, shaders, materials (which keep the values set), Graphics, GL, Camera, Screen, QualitySettings; they do no drawing.
+// Stand-in for Unity's renderer types: textures, sprites, shaders, materials (which keep their floats, colours and textures), Graphics, GL, Camera, Screen, QualitySettings; they do no drawing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -168,7 +168,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
         private readonly Dictionary<int, Color> _colors = new Dictionary<int, Color>();
-        private readonly Dictionary<int, Vector4> _vectors = new Dictionary<int, Vector4>();
         private readonly Dictionary<int, Texture> _textures = new Dictionary<int, Texture>();
 
         public Shader shader { get; set; }
@@ -189,7 +188,6 @@ namespace UnityEngine
             name = source.name;
             _floats = new Dictionary<int, float>(source._floats);
             _colors = new Dictionary<int, Color>(source._colors);
-            _vectors = new Dictionary<int, Vector4>(source._vectors);
             _textures = new Dictionary<int, Texture>(source._textures);
         }
 
@@ -200,13 +198,10 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => _colors[nameID] = value;
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => _colors.TryGetValue(nameID, out Color value) ? value : default;
 
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => _vectors[nameID] = value;
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => _vectors.TryGetValue(nameID, out Vector4 value) ? value : default;
+        public void SetVector(string name, Vector4 value) { }
+        public void SetVector(int nameID, Vector4 value) { }
 
         public void SetTexture(int nameID, Texture value) => _textures[nameID] = value;
     }
@@ -274,8 +269,6 @@ namespace UnityEngine
 
     public struct Resolution
     {
-        public int width { get; set; }
-        public int height { get; set; }
         public RefreshRate refreshRateRatio { get; set; }
     }
 
@@ -286,8 +279,6 @@ namespace UnityEngine
 
         public static Resolution currentResolution => new Resolution
         {
-            width = width,
-            height = height,
             refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 }
         };
     }

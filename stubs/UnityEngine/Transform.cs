@@ -51,9 +51,6 @@ namespace UnityEngine
 
         public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
 
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
-
         public Transform GetChild(int index) => children[index];
 
         public int GetSiblingIndex() => _parent == null ? 0 : _parent.children.IndexOf(this);

@@ -27,37 +27,13 @@ namespace Game.Tests
         private static int Value(string[] cards) => cards.Contains("A") && Raw(cards) + 10 <= 21 ? Raw(cards) + 10 : Raw(cards);
 
         [Fact]
-        public void TheButtonBringsTheTableAndAStandSettlesTheStake()
-        {
-            using Play play = Play.AfterTutorial();
-            Assert.Contains("A travelling gambler", play.Do("tap BlackjackButton", "wait 1", "swipe right", "show"));
-            play.Do("swipe right", "swipe right", "swipe right");
-            Assert.Equal("The stake is 12 from the treasury. Shall I deal?", BackText(play));
-
-            play.Do("swipe right");
-            string text = BackText(play);
-            if (text.EndsWith("Another card?"))
-            {
-                Assert.Matches(@"Dealer: [0-9AJQK]+ \? = \d+\.", text);
-                play.Do("swipe left");
-                text = BackText(play);
-            }
-
-            Assert.DoesNotContain("?", text);
-            float delta = Money - 0.6f;
-            Assert.True(text.StartsWith("A draw") ? Math.Abs(delta) < 0.001f : Math.Abs(Math.Abs(delta) - 0.12f) < 0.001f, text + " " + delta);
-            Assert.Contains("MenuNumber9: 1", play.Do("show"));
-
-            Assert.DoesNotContain("BackText", play.Do("swipe left", "show"));
-            Assert.True(MenuManager.instance.BlackJackWins + MenuManager.instance.BlackJackLosts == (text.StartsWith("A draw") ? 0 : 1));
-        }
-
-        [Fact]
         public void RoundsFollowTheCardValuesTheDealerRuleAndPayTheStake()
         {
             using Play play = Play.AfterTutorial();
             UnityEngine.Random.InitState(7);
-            play.Do("tap BlackjackButton", "wait 1", "swipe right", "swipe right", "swipe right", "swipe right");
+            Assert.Contains("A travelling gambler", play.Do("tap BlackjackButton", "wait 1", "swipe right", "show"));
+            play.Do("swipe right", "swipe right", "swipe right");
+            Assert.Equal("The stake is 12 from the treasury. Shall I deal?", BackText(play));
             string seen = "";
             int games = 0, wins = 0, losses = 0;
             string[] cases = { "ace-as-11", "ace-as-1", "Bust!", "You win!", "You lose.", "The dealer busts!", "A draw" };
@@ -70,6 +46,7 @@ namespace Game.Tests
                 string text = BackText(play);
                 while (text.EndsWith("Another card?"))
                 {
+                    Assert.Matches(@"Dealer: [0-9AJQK]+ \? = \d+\.", text);
                     var (cards, total) = Hand(text, "Your hand");
                     Assert.Equal(Value(cards), total);
                     play.Do(total < 17 ? "swipe right" : "swipe left");
@@ -105,6 +82,8 @@ namespace Game.Tests
 
             foreach (string c in cases) Assert.Contains(c, seen);
             Assert.Equal((games, wins, losses), (MenuManager.instance.BlackJackPlayedCount, MenuManager.instance.BlackJackWins, MenuManager.instance.BlackJackLosts));
+            Assert.Contains("MenuNumber9: " + games, play.Do("show"));
+            Assert.DoesNotContain("BackText", play.Do("swipe left", "show"));
         }
 
         [Fact]

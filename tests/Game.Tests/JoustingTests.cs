@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Example;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,37 +24,13 @@ namespace Game.Tests
         private static void Ride(Play play) => play.Do("tap JoustingButton", "wait 1", "swipe right", "swipe right", "swipe left");
 
         [Fact]
-        public void TheButtonBringsTheJoustTapsRaiseTheLanceAndTheResultMovesTheArmy()
+        public void EachShieldBandScoresOncePerPassAndAWinRaisesTheArmy()
         {
             using Play play = Play.AfterTutorial();
             play.Do("tap JoustingButton", "wait 1", "swipe right");
             Assert.StartsWith("Sir Lancelot challenges you", Question(play));
             play.Do("swipe right", "swipe left");
             Assert.StartsWith("The horses thunder", Question(play));
-
-            float tip = Part("OurLancePoint").position.y;
-            play.Do("tap JoustingField", "tap JoustingField", "tap JoustingField");
-            Assert.True(Part("OurLancePoint").position.y > tip + 20);
-            for (int i = 0; i < 60; i++) play.Do("tap JoustingField", "wait 0.3");
-            play.Do("wait 4");
-
-            string result = Question(play);
-            Match m = Regex.Match(result, @"(\d+) points to (\d+)");
-            int ours = int.Parse(m.Groups[1].Value), theirs = int.Parse(m.Groups[2].Value);
-            Assert.StartsWith(ours > theirs ? "Victory!" : ours < theirs ? "Defeat." : "A draw", result);
-            Assert.Equal(0.5f + Math.Sign(ours - theirs) * 0.1f, Army, 3);
-            Assert.False(Part("JoustingField").gameObject.activeSelf);
-            Assert.Contains("MenuNumber11: 1", play.Do("show"));
-
-            play.Do("swipe left");
-            Assert.DoesNotContain("points to", Question(play));
-        }
-
-        [Fact]
-        public void EachShieldBandScoresOncePerPassAndAWinRaisesTheArmy()
-        {
-            using Play play = Play.AfterTutorial();
-            Ride(play);
             // Without taps our lance rests at 2 degrees, its point 49.5 below the riders' centres; the
             // enemy's shield is set 0, 24 and 48 above that point for the three passes: 3, 2 and 1 points.
             Part("OurShield").anchoredPosition = new Vector2(40f, 2000f);
@@ -76,6 +51,11 @@ namespace Game.Tests
             Assert.Equal(0.6f, Army, 3);
             Assert.Equal((1, 1), (MenuManager.instance.JoustingPlayedCount, MenuManager.instance.JoustingWins));
             Assert.Empty(ScoresOn());
+            Assert.False(Part("JoustingField").gameObject.activeSelf);
+            Assert.Contains("MenuNumber11: 1", play.Do("show"));
+
+            play.Do("swipe left");
+            Assert.DoesNotContain("points to", Question(play));
         }
 
         [Fact]

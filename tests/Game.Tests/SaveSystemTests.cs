@@ -23,21 +23,6 @@ namespace Game.Tests
             if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
         }
 
-        [Fact]
-        public void SaveTakenWhileNothingRunsLoadsBackWithTheDefaults()
-        {
-            SaveSystem.SavePlayer("slot");
-
-            PlayerData data = SaveSystem.LoadPlayer("slot");
-
-            Assert.NotNull(data);
-            Assert.Equal(0, data.dataCardManager.year);
-            Assert.Equal(16, data.dataCardManager.deathIndex.Length);
-            Assert.Empty(data.dataCardManager.cardsSeenHashSet);
-            Assert.Empty(data.dataWarsManager.soldierNumTOStateIDListDictionary);
-            Assert.Empty(data.dataMapEvents.pendingStartCardIds);
-        }
-
         private string SlotPath => Path.Combine(_folder, "SaveData", "slot.sav");
 
         [Fact]

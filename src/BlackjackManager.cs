@@ -99,21 +99,15 @@ public class BlackjackManager : MonoBehaviour
         {
             _tutorialIndex = FirstGuideCard;
         }
-        StartCoroutine(NextTutorialWithTimer());
+        NextTutorial();
     }
 
     public void NextTutorial()
     {
-        StartCoroutine(NextTutorialWithTimer());
-    }
-
-    IEnumerator NextTutorialWithTimer()
-    {
         _stake = StakeOf(CardManager.instance.BlacJackWithdrawingMoney());
         ShowCard(_tutorialIndex);
         _tutorialIndex++;
-        yield return new WaitForSeconds(0.5f);
-        CardController.instance.enabled = true;
+        StartCoroutine(ActiveCardControllerWithDelay());
     }
 
     public void GameStart()

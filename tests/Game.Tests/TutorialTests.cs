@@ -42,8 +42,6 @@ namespace Game.Tests
 
         private static float HandTo(string target) => Vector2.Distance(Host.Find("PointerHand").transform.position, Host.Find(target).transform.position);
 
-        private static StateButton State(string name) => Object.FindObjectsByType<StateButton>(FindObjectsInactive.Include).First(s => s.name == name);
-
         [Fact]
         public void ANewGamePlaysTheTutorialFromItsStartCardToItsEnd()
         {
@@ -70,8 +68,8 @@ namespace Game.Tests
             Assert.DoesNotContain(Object.FindObjectsByType<Transform>(FindObjectsInactive.Exclude), t => t.name is "JoustingLock" or "BlackjackLock" or "MapLock");
 
             Assert.Contains("Year: 109", play.Do("swipe left", "wait 3", "show"));
-            Assert.Equal(5, WarsManager.instance.GetSoldiersNumberInState(State("Kent")));
-            Assert.Equal(0, WarsManager.instance.GetSoldiersNumberInState(State("Sussex")));
+            Assert.Equal(5, WarsManager.instance.GetSoldiersNumberInState(WarTests.State("Kent")));
+            Assert.Equal(0, WarsManager.instance.GetSoldiersNumberInState(WarTests.State("Sussex")));
 
             Host.Find("Party1Fill").GetComponent<Image>().fillAmount = 0.03f;
             Assert.Contains("Question: The starving peasants rose up.", play.Do("swipe left", "wait 2", "show"));

@@ -140,7 +140,7 @@ public class EnemyWarCommander : MonoBehaviour{
         }
         foreach (Image line in _deactiveLineHelpers)
         {
-            Destroy(line);
+            Destroy(line.gameObject);
         }
         _deactiveLineHelpers = new List<Image>();
 
@@ -391,7 +391,7 @@ public class EnemyWarCommander : MonoBehaviour{
                     {
                         continue;
                     }
-                    else if(Vector2.Distance(temp[tempStateButton].transform.position, _needSoldierStates[i].transform.position) < 
+                    else if(_militaryBaseOrderedSoldiers[nextStateButton] == (numberOfBases * 10) || Vector2.Distance(temp[tempStateButton].transform.position, _needSoldierStates[i].transform.position) < 
                         Vector2.Distance(temp[nextStateButton].transform.position, _needSoldierStates[i].transform.position))
                     {
                         nextStateButton = tempStateButton;
@@ -413,7 +413,7 @@ public class EnemyWarCommander : MonoBehaviour{
                     else
                     {
                         _militaryBaseOrderedSoldiers[nextStateButton] += _needSoldierStatesScore[i];
-                        break;
+                        continue;
                     }
                 }
                 else
@@ -428,17 +428,17 @@ public class EnemyWarCommander : MonoBehaviour{
                     {
                         _militaryBaseOrderedSoldiers[nextStateButton] += TransfertMin;
                         TransfertMin = 0;
-                        break;
+                        continue;
                     }
                 }
             }
             // money/100 is how many soldiers can be paid for, since BuildSoldiers charges 100
-            // each. The orders are scaled down by numberOfBases and subtracted. Because it is byte
-            // arithmetic, a result below zero wraps to a large value.
+            // each. The orders are scaled down by numberOfBases, cut to what is still affordable
+            // and subtracted, so the byte never goes below zero.
             TransfertMin = (byte)(_money / 100);
             for (int i = 0; i < _militaryBaseOrderedSoldiers.Count; i++)
             {
-                _militaryBaseOrderedSoldiers[i] = (byte)(_militaryBaseOrderedSoldiers[i] / numberOfBases);
+                _militaryBaseOrderedSoldiers[i] = (byte)Mathf.Min(_militaryBaseOrderedSoldiers[i] / numberOfBases, TransfertMin);
                 TransfertMin -= _militaryBaseOrderedSoldiers[i];
             }
             // Any leftover affordable soldiers are handed out one per base in turn. When the index
@@ -448,7 +448,7 @@ public class EnemyWarCommander : MonoBehaviour{
                 if(_militaryBaseOrderedSoldiers.Count == i)
                 {
                     TransfertMin -= i;
-                    _needSoldierStatesScore[0]++;
+                    _militaryBaseOrderedSoldiers[0]++;
                     i = 0;
                     continue;
                 }
@@ -805,6 +805,7 @@ public class EnemyWarCommander : MonoBehaviour{
                                         Debug.Log("They Retreated to " + item);
                                         WarsManager.instance.RemoveSoldierFromState(pw.enemyState, (byte)(10 - tempInt));
                                         _enemySoldier -= ((byte)(10 - tempInt));
+                                        _tempNum -= (byte)(10 - tempInt);
                                         WarsManager.instance.AddSoldierToState(item, (byte)(10 - tempInt), 0);
                                     }
                                 }
@@ -881,15 +882,16 @@ public class EnemyWarCommander : MonoBehaviour{
             }
         }
 
-        // The attacker's border flag is cleared while its neighbours are ours. The loop stops at
-        // the first neighbour that is not ours.
+        // The attacker's border flag is cleared only when every neighbour but the conquered state
+        // is ours. The loop stops at the first other neighbour that is not ours.
+        attackerState.isBorderState = false;
         foreach (StateButton item in attackerState.neighborStates)
         {
-            if (item.transform.parent != transform)
+            if (item.transform.parent != transform && item != conqueredState)
             {
+                attackerState.isBorderState = true;
                 break;
             }
-            attackerState.isBorderState = false;
         }
         conqueredState.isBorderState = true;
         conqueredState.GetComponent<Image>().color = _color;
@@ -954,7 +956,7 @@ public class EnemyWarCommander : MonoBehaviour{
             }
         }
         // A base on a lost state, active or pending, is handed to the conqueror through
-        // WarsManager. A pending base's timer entries are not removed here.
+        // WarsManager. A pending base's timer entries are removed with it.
         if (_militaryBase.Contains(lostState))
         {
             _militaryBase.Remove(lostState);
@@ -962,6 +964,8 @@ public class EnemyWarCommander : MonoBehaviour{
         }
         else if (_newMilitaryBases.Contains(lostState))
         {
+            _newMilitaryBasesTimers.RemoveAt(_newMilitaryBases.IndexOf(lostState));
+            _newMilitaryBasesTimersNumber.RemoveAt(_newMilitaryBases.IndexOf(lostState));
             _newMilitaryBases.Remove(lostState);
             WarsManager.instance.AddMilitaryBase(lostState, conquererIndex);
         }
@@ -1006,12 +1010,13 @@ public class EnemyWarCommander : MonoBehaviour{
         {
            MakeASoldierPacket(destinationState);
         }
-        if (destinationState.isBorderState)
+        if (destinationState.isBorderState && !originState.isBorderState)
         {
             _numberOfSoldierNotInBorder-= soldiers;
         }
         _stateSoldierDictionary[originState].oneMoveAvailaible -= soldiers;
         _stateSoldierDictionary[destinationState].countt += soldiers;
+        _totalnumberOfOurSoldiers += soldiers;
         //adjust soldiers number in current state
         RemoveSoldierFromState(originState, soldiers);
 
@@ -1100,9 +1105,11 @@ public class EnemyWarCommander : MonoBehaviour{
         if (_stateSoldierDictionary.ContainsKey(state))
         {
 
-            // The subtraction is done in int and floored at 0, so the byte count never wraps. An
-            // empty state returns its marker to the pool and loses its entry, so
+            // The subtraction is done in int and floored at 0, so the byte count never wraps. The
+            // total loses what was removed (a move between our states adds it back at the
+            // destination). An empty state returns its marker to the pool and loses its entry, so
             // GetSoldiersNumberInState then reports 0.
+            _totalnumberOfOurSoldiers -= (short)Mathf.Min(soldierNum, _stateSoldierDictionary[state].countt);
             _stateSoldierDictionary[state].countt = (byte)Mathf.Max(0, _stateSoldierDictionary[state].countt - soldierNum);
 
             if (_stateSoldierDictionary[state].countt == 0)

@@ -30,7 +30,7 @@ public class StateButton : MonoBehaviour
         /// </summary>
         localPolygon = new List<Vector2>();
         // Requires a sprite on the Image; a sprite with no physics shape leaves the list empty.
-        stateImage.sprite.GetPhysicsShape(0, localPolygon);
+        if (stateImage.sprite.GetPhysicsShapeCount() > 0) stateImage.sprite.GetPhysicsShape(0, localPolygon);
 
         /// <summary>
         /// Only the opaque part of the sprite reacts to clicks; the transparent margins around the state are ignored.

@@ -24,14 +24,16 @@ public class TapeController : MonoBehaviour
     /// One soldier per 20 degrees of tape rotation; tape child i shows the number i.
     /// </summary>
     private const float _degreesPerSoldier = 20;
+    private float _tapeAngle;
     public static TapeController instance;
 
     private void Awake()
     {
         if (instance != null)
         {
-            // The duplicate is destroyed, but the rest of Awake still runs on it.
+            // The duplicate is destroyed, and the rest of Awake is skipped.
             DestroyImmediate(gameObject);
+            return;
         }
         else
         {
@@ -83,13 +85,14 @@ public class TapeController : MonoBehaviour
     {
         get
         {
-            // Maps Unity's 0..360 Euler angle to -90..270, so small negative rotations read as
-            // negative, not near 360.
-            return Mathf.Repeat(transform.localEulerAngles.z + 90, 360) - 90;
+            // Kept as set, since Unity's Euler angle reads back within 0..360 and would wrap a
+            // negative rotation or a tape of 18 or more soldiers.
+            return _tapeAngle;
         }
 
         set
         {
+            _tapeAngle = value;
             transform.localEulerAngles = new Vector3(0, 0, value);
         }
     }
@@ -113,6 +116,8 @@ public class TapeController : MonoBehaviour
 
     void TouchPressed(InputAction.CallbackContext context)
     {
+        // A snap still running from the last release would keep turning the tape during the drag.
+        StopAllCoroutines();
         _firstAngle = TapeAngle;
         _fingerFirstPosition = _fingerMovement.ReadValue<Vector2>();
         _isPressed = true;

@@ -660,7 +660,7 @@ public class WarsManager : MonoBehaviour
                         if(item.transform.parent == _targetStateButton.transform.parent)
                         {
                             int number = GetSoldiersNumberInState(item);
-                            if (number < 100)
+                            if (number < 30)
                             {
                                 Debug.Log("They Retreated to " + item);
                                 _enemyWinDeadLostRetretedSoldiers = (byte)System.Math.Min(30 - number, retreatSoldiersNum);
@@ -1271,6 +1271,7 @@ public class WarsManager : MonoBehaviour
             }
             borderStatesNum *= 2;
             Debug.Log("dividedState: " + toBeDividedState);
+            aenemyState = null;
             foreach (StateButton state in toBeDividedState.neighborStates)
             {
                 // Our interior neighbours of a lost state become border states.
@@ -1449,7 +1450,7 @@ public class WarsManager : MonoBehaviour
         bool soldierSet = false;
         foreach (StateButton neighborState in state.neighborStates)
         {
-            if (neighborState.transform.parent != this.transform)
+            if (neighborState.transform.parent != _countries[0])
             {
                 SetSoldierSpriteAngle(state, neighborState);
                 soldierSet = true;
@@ -1843,6 +1844,8 @@ public class WarsManager : MonoBehaviour
             else if (_newMilitaryBases.Contains(lostState))
             {
                 AddMilitaryBase(lostState, _countryTransformToByteDictionary[attackerState.transform.parent]);
+                _newMilitaryBasesTimers.RemoveAt(_newMilitaryBases.IndexOf(lostState));
+                _newMilitaryBasesTimersNumber.RemoveAt(_newMilitaryBases.IndexOf(lostState));
                 _newMilitaryBases.Remove(lostState);
             }
         }

@@ -160,6 +160,7 @@ public class WorldMap : MonoBehaviour
 
         _fingerFirstPosition = _fingerMovement.ReadValue<Vector2>();
         _fingerPreviousPoint = _fingerFirstPosition;
+        _fingerPosition = _fingerFirstPosition;
         isPressed = true;
         // Any touch stops the camera from following a moving soldier until StartMoveWithSoldier is
         // called again.
@@ -329,9 +330,9 @@ public class WorldMap : MonoBehaviour
                     else
                     {
                         _map.localScale = Vector3.one * 0.7f;
-                        // The map position was already moved by offset, so subtracting twice the
-                        // offset moves it back by the same amount in the opposite direction.
-                        _map.position -= offset * 2f;
+                        // The map position was already moved by offset, so adding the offset back
+                        // restores it.
+                        _map.position += offset;
                     }
                 }
                 else if (!warRoomShow && newScale < 0.7f)

@@ -26,6 +26,8 @@ namespace Game.Tests
 
         private static string Owner(string name) => State(name).transform.parent.name;
 
+        private static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
         private static EnemyWarCommander Commander(string name) => Object.FindObjectsByType<EnemyWarCommander>(FindObjectsInactive.Include).First(c => c.name == name);
 
         [Fact]
@@ -60,6 +62,42 @@ namespace Game.Tests
             string screen = play.Do("tap CardButton", "wait 1", "show");
             Assert.DoesNotContain("Count:", screen);
             Assert.Contains("Question:", screen);
+        }
+
+        [Fact]
+        public void ATapeOfFourteenSoldiersOffersThemAll()
+        {
+            using Play play = AfterTutorial();
+            WarsManager.instance.AddSoldierToState(State("Camelot"), 8, 8);
+
+            play.Do("tap MapButton", "wait 1", "tap Camelot", "wait 1", "tap Elmet", "wait 1");
+            Assert.Equal(14, TapeController.instance.DispatchedSoilderNum());
+        }
+
+        [Fact]
+        public void BeatenDefendersRetreatOnlyIntoANeighbourWithRoom()
+        {
+            using Play play = AfterTutorial();
+            WarsManager.instance.RemoveSoldierFromState(State("Rheged"), 2);
+            WarsManager.instance.AddSoldierToState(State("Gododdin"), 37);
+
+            play.Do("tap MapButton", "wait 1", "tap Camelot", "wait 1", "tap Rheged", "wait 1", "tap ConfirmButton", "wait 35");
+            Assert.Equal("OurCountry", Owner("Rheged"));
+            Assert.Equal(40, Soldiers("Gododdin"));
+            Assert.Equal(3, Soldiers("Elmet"));
+        }
+
+        [Fact]
+        public void APinchOutOfTheWarRoomThatCannotLeaveItKeepsTheMapInPlace()
+        {
+            using Play play = AfterTutorial();
+
+            play.Do("tap MapButton", "wait 1", "scroll -1000", "wait 1", "drag 300 200", "wait 1");
+            Vector3 centre = new Vector3(960, 540);
+            Vector3 before = WorldMap.instance.transform.InverseTransformPoint(centre);
+            play.Do("pinch 1.5", "wait 1");
+            Assert.Equal(0.7f, WorldMap.instance.CurrentMapScale, 2);
+            Assert.True(Vector3.Distance(before, WorldMap.instance.transform.InverseTransformPoint(centre)) < 20);
         }
 
         [Fact]
@@ -161,6 +199,31 @@ namespace Game.Tests
             Assert.Equal("SaxonShore", Owner("Wessex"));
             Assert.Contains(WarsManager.instance.GetStateId(State("Somerset")), WarsManager.instance.GetOurBorderStates());
             Assert.Equal(2, play.Do("tap MapButton", "wait 1", "tap OurHistory", "show OurLineHelpers").Split("LineHelper(Clone) (parent").Length - 1);
+
+            Commander("NorthMarch").YearChanged();
+            play.Do("wait 1");
+            Transform warPlans = Object.FindObjectsByType<Transform>(FindObjectsInactive.Include).First(t => t.name == "WarPlans");
+            Assert.All(Enumerable.Range(0, warPlans.childCount), i => Assert.True(warPlans.GetChild(i).GetComponent<Image>() != null));
+        }
+
+        [Fact]
+        public void AnEnemyKeepsItsSoldierCountsBorderFlagsAndBaseTimers()
+        {
+            using Play play = AfterTutorial();
+            EnemyWarCommander north = Commander("NorthMarch");
+            north.AddSoldierToState(State("Rheged"), State("Elmet"), 1);
+            north.RemoveSoldierFromState(State("Rheged"), 1);
+            Assert.Equal(3, Field<int>(north, "_numberOfSoldierNotInBorder"));
+            Assert.Equal(8, Field<short>(north, "_totalnumberOfOurSoldiers"));
+
+            north.ConquerThisState(State("Wessex"), State("Elmet"));
+            north.ConquerThisState(State("Camelot"), State("Rheged"));
+            north.ConquerThisState(State("Somerset"), State("Wessex"));
+            Assert.True(State("Wessex").isBorderState);
+
+            WarsManager.instance.LostThisState(State("Wessex"), State("Cornwall"));
+            north.YearChanged();
+            Assert.Contains("CamelotTimer: 1", play.Do("tap MapButton", "wait 1", "show"));
         }
 
         [Fact]

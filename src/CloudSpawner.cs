@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
@@ -426,7 +427,9 @@ public class CloudSpawner : MonoBehaviour
             _poolQueue.Enqueue(i);
             activeClouds.Remove(i);
         }
-        // Disabling the component stops Update and its coroutines until re-enabled.
+        // Disabling the component stops only Update, so its coroutines are stopped here; OnEnable
+        // starts them again.
+        StopAllCoroutines();
         enabled = false;
     }
 
@@ -446,6 +449,8 @@ public class CloudSpawner : MonoBehaviour
 
             activeClouds.Add(i);
         }
+        // The restored clouds are in use again, so they leave the free queue.
+        _poolQueue = new Queue<int>(_poolQueue.Except(lastFadedOutClouds));
 
         float t = 0f;
 
@@ -517,6 +522,7 @@ public class CloudSpawner : MonoBehaviour
             _windDir = AngleToVector(targetAngle);
         
             MenuManager.instance.ChaosCloudStarted(1);
+            _preChaosIsRunning = true;
             StartCoroutine(ChaosEvent());
             // Counter reaches 0 here; it is reused as the round score from ChaosEvent on.
             _cloudNeedToChaos--;
@@ -567,6 +573,7 @@ public class CloudSpawner : MonoBehaviour
         StartCoroutine(WorldMap.instance.ShakeTransform(transform,25,20,25,0.5f,3));
         AudioManager.instance.PlaySFX(_stampedeSFX);
         _chaosIsRunning = true;
+        _preChaosIsRunning = false;
         // Score starts at zero; spawning every 0.1 s fills the round with clouds.
         _cloudNeedToChaos = 0;
         _spawnCooldown = 0.1f;
@@ -671,7 +678,7 @@ public class CloudSpawner : MonoBehaviour
 
         while (true)
         {
-            if(!_chaosIsRunning && _cloudNeedToChaos != 5)
+            if(!_chaosIsRunning && !_preChaosIsRunning && _cloudNeedToChaos != 5)
             {
                 if (Time.time - _lastCloudTappedIn > 5)
                 {

@@ -318,6 +318,7 @@ public class WeatherManager : MonoBehaviour
         }
         else
         {
+            _notMuch.transform.parent = _canvasHighLayer.transform;
             JumpIntoSnowStep(-0.1f, _notMuch, _notMuchMaterial, true);
         }
 
@@ -554,6 +555,10 @@ public class WeatherManager : MonoBehaviour
 
     public void WinterGone()
     {
+        if (_tempCoroutine2 != null)
+        {
+            StopCoroutine(_tempCoroutine2);
+        }
         StartCoroutine(WinterGoneAnimationSequel());
     }
     private IEnumerator WinterGoneAnimationSequel()

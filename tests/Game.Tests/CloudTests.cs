@@ -124,6 +124,41 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATapWhileTheRoundIsComingStartsNoSecondRound()
+        {
+            using Play play = MapAfterTutorial();
+            for (int i = 0; i < 4; i++) play.Do("tap Cloud(Clone)", "wait 0.5");
+            play.Do("wait 3", "tap Cloud(Clone)");
+            for (int i = 0; i < 40 && play.Do("show CloudCounter").Contains("CloudCounter0 (parent CloudCounter) at (800.00, 1020.00) colour RGBA(1.000"); i++) play.Do("wait 0.1");
+
+            play.Do("tap Cloud(Clone)");
+            Assert.Contains("MenuNumber13: 1", play.Do("show"));
+        }
+
+        [Fact]
+        public void AfterZoomingOutAndInNoShownCloudIsSpawnedAgainAndTheRoundEnds()
+        {
+            using Play play = MapAfterTutorial();
+            play.Do("scroll -120", "wait 2", "scroll 120", "wait 2", "scroll -120", "wait 2", "scroll 120", "wait 2");
+            FiveQuickTaps(play);
+            play.Do("wait 6.5");
+
+            Dictionary<Cloud, Vector2> last = new Dictionary<Cloud, Vector2>();
+            for (int frame = 0; frame < 1000; frame++)
+            {
+                play.Do("wait 0.02");
+                Dictionary<Cloud, Vector2> now = Clouds().ToDictionary(c => c, c => ((RectTransform)c.transform).anchoredPosition);
+                foreach (KeyValuePair<Cloud, Vector2> cloud in now)
+                {
+                    if (last.TryGetValue(cloud.Key, out Vector2 before) && before.magnitude < 960 + 280)
+                        Assert.True((cloud.Value - before).magnitude < 50, "a shown cloud was spawned again");
+                }
+                last = now;
+            }
+            Assert.Contains("The storm clouds won.", play.Do("wait 30", "tap CardButton", "wait 1", "swipe right", "show"));
+        }
+
+        [Fact]
         public void StormCloudsCostThreeWhiteOnesGiveOneAndTooFewPointsLoseWhenTheTimerEnds()
         {
             using Play play = MapAfterTutorial();

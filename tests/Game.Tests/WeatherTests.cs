@@ -61,7 +61,7 @@ namespace Game.Tests
             WeatherManager.instance.SetWeatherState(7);
             string restored = play.Do("wait 1", "show WeatherHigh");
             Assert.InRange(Edge(restored, "snowALot") ?? 999, -5, 0);
-            Assert.InRange(Edge(play.Do("show WeatherLow"), "snowNotMuch") ?? 999, -5, 0);
+            Assert.InRange(Edge(play.Do("show WeatherHigh"), "snowNotMuch") ?? 999, -5, 0);
 
             WeatherManager.instance.StopTheWeather();
             string afterlife = Layers(play);

@@ -88,10 +88,13 @@ public class AssetBundleManager : MonoBehaviour
         _languageSelectionBeginning.SetActive(false);
         _currentCardInABundleIndex = dabm.currentCardInABundleIndex;
         _currentBundleIndex = dabm.currentBundleIndex;
+        if (dabm.shuffledBundleIndices != null)
+            _shuffledBundleIndices = dabm.shuffledBundleIndices;
         Debug.Log("_currentBundleIndex: " + _currentBundleIndex);
         _currentBundleIndex -= 2;
         _currentCardInABundleIndex--;
         SetNewLanguage(dabm.currentLanguageIndex);
+        _isBeginning = false;
 
         StartCoroutine(TripleLoad(true));
     }
@@ -106,7 +109,7 @@ public class AssetBundleManager : MonoBehaviour
         if (_shuffledBundleIndices.Count > _bundleCount + 3)
         {
             _shuffledBundleIndices.RemoveRange(0, _shuffledBundleIndices.Count - (_bundleCount - 2));
-            _currentBundleIndex = _bundleCount - 1;
+            _currentBundleIndex = _bundleCount - 2;
         }
         _shuffledBundleIndices.AddRange(Enumerable.Range(1, _bundleCount).ToList().OrderBy(x => UnityEngine.Random.value).ToList());
     }
@@ -602,6 +605,7 @@ public class AssetBundleManager : MonoBehaviour
             return _currentBundleIndex;
         }
     }
+    public List<int> ShuffledBundleIndices => _shuffledBundleIndices;
     public int CurrentLanguageIndex
     {
         get

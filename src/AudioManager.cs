@@ -51,7 +51,7 @@ public class AudioManager : MonoBehaviour
 
     public void PlayMusic(int i)
     {
-        // Asking for the current track again does not restart it.
+        // Asking for the playing track again does not restart it.
         if (_musicIndex == i) return;
 
         _musicSource.clip = _musicTracks[i];
@@ -171,5 +171,6 @@ public class AudioManager : MonoBehaviour
     public void StopMusic()
     {
         _musicSource.Stop();
+        _musicIndex = -1;
     }
 }

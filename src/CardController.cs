@@ -95,9 +95,11 @@ public class CardController : MonoBehaviour
     private void Awake()
     {
         if (instance != null)
+        {
             DestroyImmediate(gameObject);
-        else
-            instance = this;
+            return;
+        }
+        instance = this;
 
         _playerInputActions = new PlayerInputActions();
         _fingerMovement = _playerInputActions.Player.FingerMovement;
@@ -820,7 +822,8 @@ public class CardController : MonoBehaviour
         _assistDirection = AssistDirection.None;
         // The handle is not cleared here because it is replaced just below.
         if (_assistTiltCoroutine != null) { StopCoroutine(_assistTiltCoroutine); _assistAnimating = false; }
-        AssistDisengage(); // same card-state reset a swipe-release does
+        _cartDirection = (short)(isRight ? 1 : 2);
+        CancelAnswer(false); // withdraws the answer and lowers its raised parties, as a drag back does
         (isRight ? _rightTriggerButton : _leftTriggerButton).interactable = true; // re-enable this side's trigger
 
         _assistTiltCoroutine = StartCoroutine(AssistCardTiltBackRoutine()); // smooth tilt back to level
@@ -916,7 +919,8 @@ public class CardController : MonoBehaviour
         // using the shifted origin.
         _assistDirection = AssistDirection.None;
         _assistTiltCoroutine = null;
-        AssistDisengage();
+        _cartDirection = (short)(wasRight ? 1 : 2);
+        CancelAnswer(false); // withdraws the answer and lowers its raised parties, as a drag back does
         (wasRight ? _rightTriggerButton : _leftTriggerButton).interactable = true; // re-enable this side's trigger
         RestartAssistSideCoroutine(wasRight, AssistRevertSequence(wasRight)); // flip confirm/cancel back out, then the trigger back in
 

@@ -65,11 +65,11 @@ public class MainMenuCardController : MonoBehaviour
 
     void Awake()
     {
-        // A second instance destroys its own object, but execution continues, so the rest of Awake
-        // still runs on the destroyed object.
+        // A second instance destroys its own object and stops here.
         if (instance != null)
         {
             DestroyImmediate(gameObject);
+            return;
         }
         else
         {
@@ -154,7 +154,7 @@ public class MainMenuCardController : MonoBehaviour
                 _exMapCardImage.transform.eulerAngles = new Vector3(0, 0, Mathf.Clamp((_fingerFirstPoint.x - _fingerPosition.x - _initValueToMove) / 20 + 2, 2, 10));
                 _exMapCardImage.transform.position = new Vector3(_defaultExPosition.x - Mathf.Clamp((_fingerFirstPoint.x - _fingerPosition.x - _initValueToMove) / 10, 0, 100), _exMapCardImage.transform.position.y, 0);
                 _nextMapCardImage.transform.eulerAngles = new Vector3(0, 0, Mathf.Clamp((_fingerFirstPoint.x - _fingerPosition.x - _initValueToMove) / 200 - 2, -2, 2));
-                _nextMapCardImage.transform.position = new Vector3(_defaultNextPosition.x - Mathf.Clamp((_fingerFirstPoint.x - _fingerPosition.x - _initValueToMove) / 10, 0, 100), _defaultNextPosition.y + Mathf.Clamp((_fingerPosition.x - _fingerFirstPoint.x) / 15, 0, _defaultPosition.y - _defaultNextPosition.y), 0);
+                _nextMapCardImage.transform.position = new Vector3(_defaultNextPosition.x - Mathf.Clamp((_fingerFirstPoint.x - _fingerPosition.x - _initValueToMove) / 10, 0, 100), _defaultNextPosition.y + Mathf.Clamp((_fingerFirstPoint.x - _fingerPosition.x) / 15, 0, _defaultPosition.y - _defaultNextPosition.y), 0);
 
                 // Dragging left reveals the next map. TouchReleased case 3 increments the index.
                 _cardDirection = 3; // LeftCard
@@ -184,7 +184,9 @@ public class MainMenuCardController : MonoBehaviour
         transform.eulerAngles = new Vector3(0, 0, 0);
         transform.position = new Vector3(_defaultPosition.x, transform.position.y);
         _exMapCardImage.transform.position = _defaultExPosition;
+        _exMapCardImage.transform.eulerAngles = new Vector3(0, 0, 2);
         _nextMapCardImage.transform.position = _defaultNextPosition;
+        _nextMapCardImage.transform.eulerAngles = new Vector3(0, 0, -2);
 
         _cardDirection = 0; // Default
     }

@@ -56,14 +56,19 @@ public class PlayerData
         public int currentBundleIndex;
         public int currentCardInABundleIndex;
         public int currentLanguageIndex;
+        /// <summary>
+        /// The bundle order that currentBundleIndex counts in; files saved without it load it as null.
+        /// </summary>
+        [System.Runtime.Serialization.OptionalField] public List<int> shuffledBundleIndices;
         public DataAssetBundleManager()
         {
-            // Without an AssetBundleManager instance all three indexes save as 0.
+            // Without an AssetBundleManager instance all three indexes save as 0 and the order as null.
             if (AssetBundleManager.instance != null)
             {
                 currentBundleIndex = AssetBundleManager.instance.CurrentBundleIndex;
                 currentCardInABundleIndex = AssetBundleManager.instance.CurrentCardInABundleIndex;
                 currentLanguageIndex = AssetBundleManager.instance.CurrentLanguageIndex; 
+                shuffledBundleIndices = AssetBundleManager.instance.ShuffledBundleIndices;
             }
         }
     }

@@ -19,6 +19,7 @@ public class TextMeshProSizeController : MonoBehaviour
         if (instance != null)
         {
             DestroyImmediate(gameObject);
+            return;
         }
         else
         {

@@ -166,7 +166,7 @@ public class UIManager : MonoBehaviour
             // The button moves left by the menu width plus part of the bar width so it sits beside
             // the open menu.
             StartCoroutine(MenuButtonAnimation(
-                new Vector3(_menuButton.anchoredPosition.x - _menu.rect.width - _leftBar.rect.width / 1.2f, _menuButton.localPosition.y), 
+                new Vector3(_menuButton.anchoredPosition.x - _menu.rect.width - _leftBar.rect.width / 1.2f, _menuButton.anchoredPosition.y), 
                 0.7f, 0.1f));
             
             StartCoroutine(AnimateAnchorsHorizontal(Jousting.instance.GetJoustingButtonRectTransform(), 

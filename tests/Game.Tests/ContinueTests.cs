@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Example;
 using Xunit;
@@ -30,6 +31,20 @@ namespace Game.Tests
             Assert.Equal(32, TutorialManager.instance.NextTutorialState);
             Assert.Contains("frozenScreen", play.Do("show WeatherHigh"));
             Assert.Contains("Question: A year has passed. The monks still pray", CardTests.Swipe(play, "R"));
+            Assert.Contains("Question: یک سال گذشته است.", play.Do("key esc", "wait 1.5", "tap LanguageButton", "tap PersianOption", "wait 3", "show"));
+        }
+
+        [Fact]
+        public void AGameSavedAfterTheBundlesAreShuffledContinues()
+        {
+            using Play play = CardTests.NewReign();
+            while (AssetBundleManager.instance.CurrentBundleIndex < 2) AssetBundleManager.instance.GetNextRootCard();
+            play.Do("wait 1");
+            GameManager.instance.SaveTheGame();
+
+            play.Restart();
+            Assert.Contains("Question:", play.Do("swipe up", "wait 3", "show"));
+            Assert.False(File.Exists(Path.Combine(play.Folder, "error_log.txt")));
         }
     }
 }

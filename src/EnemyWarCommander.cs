@@ -964,8 +964,9 @@ public class EnemyWarCommander : MonoBehaviour{
         }
         else if (_newMilitaryBases.Contains(lostState))
         {
-            _newMilitaryBasesTimers.RemoveAt(_newMilitaryBases.IndexOf(lostState));
-            _newMilitaryBasesTimersNumber.RemoveAt(_newMilitaryBases.IndexOf(lostState));
+            int pendingIndex = _newMilitaryBases.IndexOf(lostState);
+            _newMilitaryBasesTimers.RemoveAt(pendingIndex);
+            _newMilitaryBasesTimersNumber.RemoveAt(pendingIndex);
             _newMilitaryBases.Remove(lostState);
             WarsManager.instance.AddMilitaryBase(lostState, conquererIndex);
         }

@@ -1844,8 +1844,9 @@ public class WarsManager : MonoBehaviour
             else if (_newMilitaryBases.Contains(lostState))
             {
                 AddMilitaryBase(lostState, _countryTransformToByteDictionary[attackerState.transform.parent]);
-                _newMilitaryBasesTimers.RemoveAt(_newMilitaryBases.IndexOf(lostState));
-                _newMilitaryBasesTimersNumber.RemoveAt(_newMilitaryBases.IndexOf(lostState));
+                int pendingIndex = _newMilitaryBases.IndexOf(lostState);
+                _newMilitaryBasesTimers.RemoveAt(pendingIndex);
+                _newMilitaryBasesTimersNumber.RemoveAt(pendingIndex);
                 _newMilitaryBases.Remove(lostState);
             }
         }
